@@ -1,0 +1,71 @@
+using Common;
+using libWPC.Data;
+using System;
+using System.Linq;
+
+namespace libWPC.ViewModel
+{
+	public class VMUsers : VMBase
+	{
+		private int _selectedUserIndex = -1;
+		public int SelectedUserIndex
+		{
+			get => _selectedUserIndex;
+			set
+			{
+				_selectedUserIndex = value;
+				RaisePropertyChanged(nameof(SelectedUserIndex));
+				RaisePropertyChanged(nameof(SelectedUser));
+			}
+		}
+		public VMUser SelectedUser
+		{
+			get
+			{
+				if (_selectedUserIndex >= 0)
+				{
+					// The index refers to the order of DatabaseVM.Users, so it becomes stale when
+					// users are added or removed.
+					return VMMain.Instance.DatabaseVM.Users.ElementAt(_selectedUserIndex);
+				}
+				else
+				{
+					return null;
+				}
+			}
+			set => SelectedUserIndex = VMMain.Instance.DatabaseVM.Users.ToList().IndexOf(value);
+		}
+
+
+		public VMUsers() : base()
+		{
+		}
+
+		public void SetSelectedUserAsCurrent()
+		{
+			VMMain.Instance.DatabaseVM.CurrentUser = SelectedUser;
+		}
+		
+		/// <summary>
+		/// Selection is moved to another user before deletion so that it never points at the
+		/// deleted one. This assumes a user is selected.
+		/// </summary>
+		public bool DelSelectedUser()
+		{
+			// Cannot delete last user.
+			if (VMMain.Instance.DatabaseVM.Users.Count() <= 1)
+				return false;
+
+			VMUser user = SelectedUser;
+			if (user.Equals(VMMain.Instance.DatabaseVM.Users.First()))
+			{
+				SelectedUser = VMMain.Instance.DatabaseVM.Users.ElementAt(1);
+			}
+			else
+			{
+				SelectedUser = VMMain.Instance.DatabaseVM.Users.First();
+			}
+			return VMMain.Instance.DatabaseVM.DelUser(user);
+		}
+	}
+}
