@@ -1,4 +1,3 @@
-using libRFID.Entities;
 using Android.Bluetooth;
 using Java.Util;
 

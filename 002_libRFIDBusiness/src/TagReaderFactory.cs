@@ -1,4 +1,3 @@
-using libRFID.Entities;
 using System.Text.RegularExpressions;
 
 namespace libRFID.Business

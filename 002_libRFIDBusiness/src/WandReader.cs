@@ -1,4 +1,3 @@
-using libRFID.Entities;
 using System;
 using System.Text.RegularExpressions;
 

@@ -1,4 +1,3 @@
-using libRino.RinoStructs;
 using System;
 using System.Collections.Generic;
 

@@ -114,7 +114,7 @@ namespace libWPC.Data
             if (dataVersion <= 3)
             {
                 foreach (var device in AllDevices.Where(x => x.id > 1))
-                    device.Type = DbDevice.DeviceType.RFID;
+                    device.Type = DbDevice.DeviceType.Bluetooth;
             }
 
             SaveChanges();
@@ -325,8 +325,10 @@ namespace libWPC.Data
 
                         // Names are looked up inside the new collection only, so a name the record
                         // does not match resolves to null.
+                        // A basic card is never exported, so it is the receiver's own one, as for tags.
                         var category = GetCategory(categoryName, dbCollection);
-                        var card = GetCard(cardName, dbCollection);
+                        var internalCard = GetOwnedCard(cardName);
+                        var card = (internalCard != null && internalCard.IsBasic) ? internalCard : GetCard(cardName, dbCollection);
 
                         var dbCategoryCard = new DbCategoryCard(category, card);
                         _categoriesCards.Add(dbCategoryCard);
@@ -400,6 +402,29 @@ namespace libWPC.Data
             sr4.Close();
 
             return ImportCollection(senderName, receivingPath, categories, cards, categoriesCards, tags);
+        }
+
+        /// <summary>
+        /// Removes the collection with its categories, cards, tags, the links touching them and the
+        /// history of its cards. False for null or a collection this context no longer tracks.
+        /// </summary>
+        public bool DelCollection(DbCollection collection)
+        {
+            if (collection == null || Entry(collection).State == EntityState.Detached)
+                return false;
+
+            var categories = this._categories.AsEnumerable().Where(x => x.Collection != null && x.Collection.Equals(collection)).ToList();
+            var cards = this._cards.AsEnumerable().Where(x => x.Collection != null && x.Collection.Equals(collection)).ToList();
+
+            this._history.RemoveRange(this._history.AsEnumerable().Where(x => x.Card != null && cards.Contains(x.Card)).ToList());
+            this._categoriesCards.RemoveRange(this._categoriesCards.AsEnumerable().Where(x => categories.Contains(x.Category) || cards.Contains(x.Card)).ToList());
+            this._tags.RemoveRange(this._tags.AsEnumerable().Where(x => collection.Equals(x.Collection)).ToList());
+            this._cards.RemoveRange(cards);
+            this._categories.RemoveRange(categories);
+            this._collections.Remove(collection);
+
+            SaveChanges();
+            return true;
         }
 
         /// <summary>
@@ -484,11 +509,20 @@ namespace libWPC.Data
             // Link rows are removed before the category so that no DbCategoryCard points at a
             // removed row. They are saved only if the category removal returns an entry.
             var categoriesCards = this._categoriesCards.Where(x => x.Category.Equals(category)).ToList();
+            var cards = categoriesCards.Select(x => x.Card).Where(x => x.Collection != null).ToList();
             this._categoriesCards.RemoveRange(categoriesCards);
 
             var res = this._categories.Remove(category);
             if (res != null)
+            {
                 SaveChanges();
+
+                // A card left with no category goes back into Uncategorized, as in
+                // DissociateCategoryFromCard.
+                foreach (var card in cards)
+                    if (!this._categoriesCards.Any(x => x.Card.Equals(card)))
+                        AssociateCategoryWithCard(this.CurrentUser.Uncategorized, card);
+            }
 
             return res != null;
         }
@@ -649,7 +683,7 @@ namespace libWPC.Data
         public DbCard GetBindedCard(string tagCode, string deviceAddress)
         {
             // Internal devices read stickers and every other device reads RFID tags.
-            var source = IsDeviceInternal(deviceAddress) ? DbTag.SourceType.Sticker : DbTag.SourceType.RFID;
+            var source = IsDeviceInternal(deviceAddress) ? DbTag.SourceType.Internal : DbTag.SourceType.External;
 
             // Obtenemos la información del tag del dispositivo.
             var tag = _tags.FirstOrDefault(x => x.Code.Equals(tagCode) && ((int)x.Source == 0 || (int)x.Source == (int)source));
@@ -810,13 +844,14 @@ namespace libWPC.Data
             // If the deleted user was current, the first remaining user becomes current, so that
             // CurrentUser-based queries keep working.
             if (isCurrentUser)
-                CurrentUser = this._users.First();
+                CurrentUser = Users.First(x => !x.Equals(user));
+
+            // Removed before the collections, whose save would otherwise leave them detached.
+            this._history.RemoveRange(history);
+            this._bookmarks.RemoveRange(bookmarks);
 
             foreach (var collection in collections)
                 DelCollection(collection);
-
-            this._history.RemoveRange(history);
-            this._bookmarks.RemoveRange(bookmarks);
 
             if (!DelCategory(uncategorized) || !DelCard(unknownCard))
                 return false;

@@ -1,4 +1,3 @@
-using libRFID.Models;
 using libInterfaces.Model;
 using libWPC.Data;
 using Microsoft.EntityFrameworkCore;

@@ -150,7 +150,7 @@ namespace libWPC.ViewModel
 		{
 			// If the tag has been changed, unbind the last one
 			if(!newTag && SelectedTag.Code != _bindingTag)
-			{ _env.Database.UnbindTag(SelectedTag.Code); }
+			{ VMMain.Instance.DatabaseVM.UnbindTag(SelectedTag); }
 			
 			// Assign the binding tag to the selected card
 			return VMMain.Instance.DatabaseVM.BindTagToCard(_bindingTag, BindingTagSource, BindingCard.Data, !newTag);

@@ -4,7 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using libInterfaces.Data;
 using libWPC.Data;
-using libWPC.ViewModel.Common;
+using Common;
 
 namespace libWPC.ViewModel {
 	/// <summary>
@@ -255,8 +255,9 @@ namespace libWPC.ViewModel {
 			var associatedRecords = _history.Where(x => x.User.Equals(vmUser)).ToList();
 			var associatedBookmarks = _bookmarks.Where(x => x.User.Equals(vmUser)).ToList();
 
-			// Nothing in the view is touched until the database confirms the removal.
-			if(!_database.DelUser(vmUser.Data)) return false;
+			// The last user is never deleted. The view is cleaned first, while the database
+			// still holds the links the cleanup follows.
+			if(_users.Count <= 1) return false;
 
 			vmUser.PropertyChanged -= On_User_PropertyChanged;
 			_users.Remove(vmUser);
@@ -279,7 +280,7 @@ namespace libWPC.ViewModel {
 				_bookmarks.Remove(x);
 			});
 
-			return true;
+			return _database.DelUser(vmUser.Data);
 		}
 
 		public bool DelUserAt(int userIndex) {
@@ -510,13 +511,13 @@ namespace libWPC.ViewModel {
 
 		/* Operações sobre Tags */
 		public bool BindTagToCard(string tagCode, DbTag.SourceType sourceType, DbCard card, bool update) {
-			// With update true, the returned tag must already have a view model in Tags, and that
-			// one is refreshed. Otherwise a new view model is added.
+			// A tag that already has a view model in Tags is refreshed. Otherwise a new view model
+			// is added.
 			var tag = _database.BindTagToCard(tagCode, sourceType, card, update);
 			if(tag != null) {
-				if(update) {
-					var vmTag = Tags.SingleOrDefault(x => x.Data.Equals(tag));
-					vmTag.Refresh();
+				var existing = Tags.SingleOrDefault(x => x.Data.Equals(tag));
+				if(existing != null) {
+					existing.Refresh();
 				}
 				else {
 					var vmTag = new VMTag(tag);

@@ -47,8 +47,8 @@ namespace libWPC.ViewModel
 		}
 		
 		/// <summary>
-		/// Selection is moved to another user before deletion so that it never points at the
-		/// deleted one. This assumes a user is selected.
+		/// Selection moves to another user, chosen before the deletion and selected again after it
+		/// so that it never points at the deleted one. This assumes a user is selected.
 		/// </summary>
 		public bool DelSelectedUser()
 		{
@@ -57,15 +57,18 @@ namespace libWPC.ViewModel
 				return false;
 
 			VMUser user = SelectedUser;
+			VMUser next;
 			if (user.Equals(VMMain.Instance.DatabaseVM.Users.First()))
 			{
-				SelectedUser = VMMain.Instance.DatabaseVM.Users.ElementAt(1);
+				next = VMMain.Instance.DatabaseVM.Users.ElementAt(1);
 			}
 			else
 			{
-				SelectedUser = VMMain.Instance.DatabaseVM.Users.First();
+				next = VMMain.Instance.DatabaseVM.Users.First();
 			}
-			return VMMain.Instance.DatabaseVM.DelUser(user);
+			bool deleted = VMMain.Instance.DatabaseVM.DelUser(user);
+			SelectedUser = next;
+			return deleted;
 		}
 	}
 }

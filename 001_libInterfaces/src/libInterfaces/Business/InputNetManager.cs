@@ -1,5 +1,4 @@
 using libRFID.Business;
-using libRFID.Interfaces;
 using System.Net.Sockets;
 
 namespace libInterfaces.Business {

@@ -17,10 +17,10 @@ namespace libInterfaces.Data {
         // Retrieves the list of devices
         public virtual IEnumerable<DbDevice> AllDevices { get { return _devices.AsEnumerable(); } }
         /// <summary>
-        /// The filter calls an instance method, so with EF Core it is evaluated in memory over the
-        /// whole table rather than in SQL.
+        /// The filter calls an instance method, which EF Core cannot translate to SQL, so it is
+        /// evaluated in memory over the whole table.
         /// </summary>
-        public virtual IEnumerable<DbDevice> InternalDevices { get { return _devices.Where((x) => IsDeviceInternal(x)).AsEnumerable(); } }
+        public virtual IEnumerable<DbDevice> InternalDevices { get { return _devices.AsEnumerable().Where((x) => IsDeviceInternal(x)); } }
 
         /// <summary>
         /// SingleOrDefault throws if two internal devices share the name, and Equals throws on a
@@ -29,7 +29,7 @@ namespace libInterfaces.Data {
         public DbDevice NFCDevice { get { return InternalDevices.SingleOrDefault((x) => x.Name.Equals("NFC")); } }
         public DbDevice TouchDevice { get { return InternalDevices.SingleOrDefault((x) => x.Name.Equals("Touch")); } }
 
-        public virtual IEnumerable<DbDevice> AssociatedDevices { get { return _devices.Where((x) => !IsDeviceInternal(x)).AsEnumerable(); } }
+        public virtual IEnumerable<DbDevice> AssociatedDevices { get { return _devices.AsEnumerable().Where((x) => !IsDeviceInternal(x)); } }
         public virtual IEnumerable<DbDevice> AssociatedInputDevices { get { return AssociatedDevices.Where((x) => x.IsInput); } }
         public virtual IEnumerable<DbDevice> AssociatedOutputDevices { get { return AssociatedDevices.Where((x) => x.IsOutput); } }
 

@@ -9,7 +9,7 @@ namespace libInterfaces.ViewModel
     /// Wraps one DbDevice for display. Type and both connection statuses are computed on every read
     /// from the device managers in DorvatorEnv, so they raise no change notifications of their own.
     /// </summary>
-    public class VMDevice : libInterfaces.Common.VMBase
+    public class VMDevice : Common.VMBase
     {
 
         /// <summary>
@@ -246,7 +246,7 @@ namespace libInterfaces.ViewModel
 
                     case DbDevice.DeviceType.Net:
 
-                        if (!(_env.OutputNetManager.IsRunning && _env.InputNetManager.IAmOnline))
+                        if (!(_env.OutputNetManager.IsRunning && _env.OutputNetManager.IAmOnline))
                             return ConnectionStatus.Unavailable;
 
                         if (!_env.OutputNetManager.IsDeviceConnected(_model.Address))

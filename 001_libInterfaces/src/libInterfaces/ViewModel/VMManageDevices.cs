@@ -9,7 +9,7 @@ using libRFID.Business;
 using TriPod;
 
 using libInterfaces.Strings;
-using libInterfaces.ViewModel.Common;
+using Common;
 using libInterfaces.Model;
 
 
@@ -623,7 +623,7 @@ namespace libInterfaces.ViewModel
             {
                 // Only addresses whose reader type is recognised are associated; every other
                 // available device is skipped.
-                if (TagReader.CheckReaderType(device.Key) != TagReader.TagReaderType.UNKNOWN)
+                if (TagReader.CheckReaderType(device.Key) != TagReader.TagReaderType.Unknown)
                 {
                     VMDevice deviceModel = GetDevice(device.Key);
 
