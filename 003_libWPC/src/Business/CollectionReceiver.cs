@@ -133,8 +133,8 @@ namespace libWPC.Business
                             // Clear buffer
                             _buffer = string.Empty;
 
-                            // Try to import collection
-                            if (WPCEnv.Instance.Database.ImportSerializedCollection(_senderName, _receivingPath, data) != null)
+                            // Try to import collection, through the view model so the app lists it
+                            if (ViewModel.VMMain.Instance.DatabaseVM.ImportSerializedCollection(_senderName, _receivingPath, data) != null)
                             {
                                 WriteConfirmation();
                                 if (ReceivedDatabase != null)
