@@ -158,8 +158,8 @@ namespace SylaNia.AppLayer
             // Tag from contact.
             else if (intent.Action.Equals(NetActionTag))
             {
-                string contact = intent.GetParcelableExtra (NetExtraContact).ToString ();
-                string tagHash = intent.GetParcelableExtra (NetExtraContent).ToString ();
+                string contact = intent.GetStringExtra (NetExtraContact);
+                string tagHash = intent.GetStringExtra (NetExtraContent);
 
                 _vmMain.PlayVM.ReceiveTagFromContact (contact, tagHash);
             }

@@ -8,7 +8,6 @@ using Log = Android.Util.Log;
 using Firebase.Auth;
 using Firebase.Messaging;
 using Android.Media;
-using WPCModel;
 using System.Data.Common;
 
 namespace SylaNia.AppLayer

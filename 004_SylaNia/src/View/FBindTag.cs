@@ -35,11 +35,11 @@ namespace SylaNia.View
 			set { _cardList.SetSelection( _vmConfigure.Cards.ToList().IndexOf( value ) ); }
 		}
 
-		public int SelectedSource
+		public libWPC.Data.DbTag.SourceType SelectedSource
 		{
 			// The position is the SourceType value itself, so the order of SourceTypeString must
 			// match the enum.
-			set { _sourceList.SetSelection( value ); }
+			set { _sourceList.SetSelection( ( int ) value ); }
 		}
 
 		//--------------------------------------------------------------------------------------------------------------

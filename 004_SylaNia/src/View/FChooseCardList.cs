@@ -4,7 +4,7 @@ using Android.Widget;
 using Android.Views;
 using System.Linq;
 using SylaNia.AppLayer;
-using SylaNia.View.Common;
+using Common;
 using libWPC;
 using libWPC.ViewModel;
 
@@ -21,7 +21,7 @@ namespace SylaNia.View
 
 		public FChooseCardList()
 		{
-			_menuId = Resource.Layout.MChooseCardList;
+			_menuId = Resource.Menu.MChooseCardList;
 		}
 
 		protected override void OnCreate(Bundle bundle)

@@ -9,7 +9,7 @@ using System.Linq;
 using System.IO;
 using System.Collections.Generic;
 using SylaNia.AppLayer;
-using SylaNia.View.Common;
+using Common;
 using libWPC.ViewModel;
 using libInterfaces.ViewModel;
 
@@ -28,7 +28,7 @@ namespace SylaNia.View
 
 		public FCollections()
 		{
-			_menuId = Resource.Layout.MCommon;
+			_menuId = Resource.Menu.MCommon;
 		}
 
 		protected override void OnCreate(Bundle bundle)

@@ -25,7 +25,7 @@ namespace SylaNia.View
 
 		public FEditUser()
 		{
-			_menuId = Resource.Layout.MEditUser;
+			_menuId = Resource.Menu.MEditUser;
 		}
 
 		protected override void OnCreate(Bundle bundle)

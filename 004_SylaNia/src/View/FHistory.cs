@@ -6,7 +6,7 @@ using Android.Views;
 using System;
 using System.Linq;
 using SylaNia.AppLayer;
-using SylaNia.View.Common;
+using Common;
 using libWPC;
 using libWPC.ViewModel;
 
@@ -32,7 +32,7 @@ namespace SylaNia.View
 
 		public FHistory()
 		{
-			_menuId = Resource.Layout.MHistory;
+			_menuId = Resource.Menu.MHistory;
 		}
 
 		protected override void OnCreate(Bundle bundle)
@@ -41,7 +41,7 @@ namespace SylaNia.View
 			SupportActionBar.SetDisplayHomeAsUpEnabled(true);
 			// The value indexes both history_events_filters and EventFilterType, so their orders
 			// must match.
-			_selectedEventType = Intent.GetIntExtra("EventFilter", (int)SettingsVM.HistoryEventFilter.All);
+			_selectedEventType = Intent.GetIntExtra("EventFilter", (int)VMRecord.EventFilterType.All);
 			// Cleared before the layout is built, using the filter passed in the intent.
 			ResetNotifications();
 
@@ -220,15 +220,14 @@ namespace SylaNia.View
 		// Auxiliar methods
 		private void ResetNotifications()
 		{
-			// Notification id 1 covers card events and id 2 device events; All clears only the
-			// card ones.
-			if (_selectedEventType == (int)SettingsVM.HistoryEventFilter.Card || _selectedEventType == (int)SettingsVM.HistoryEventFilter.All)
+			// Notification id 1 covers card events and id 2 device events; All clears both.
+			if (_selectedEventType == (int)VMRecord.EventFilterType.Cards || _selectedEventType == (int)VMRecord.EventFilterType.All)
 			{
 				_vmMain.ResetUnreadCardEvents();
 				((NotificationManager)GetSystemService(NotificationService)).Cancel(1);
 			}
 			// Filters from Device onward count as device filters.
-			if (_selectedEventType >= (int)SettingsVM.HistoryEventFilter.Device)
+			if (_selectedEventType >= (int)VMRecord.EventFilterType.Devices)
 			{
 				_vmMain.ResetUnreadDeviceEvents();
 				((NotificationManager)GetSystemService(NotificationService)).Cancel(2);

@@ -69,11 +69,11 @@ namespace SylaNia.View
 				// Binding a new tag needs no premium check, unlike adding cards or categories.
 				case Resource.Id.ConfigureTagsMenu_BindTag:
 					_vmConfigure.SelectedTagIndex = -1;
-					// Clears any leftover binding state so FBindTag starts blank with camera as
-					// the source.
+					// Clears any leftover binding state so FBindTag starts blank with the phone's
+					// own reader as the source.
 					_vmConfigure.BindingTag = string.Empty;
 					_vmConfigure.BindingCard = null;
-					_vmConfigure.BindingTagSource = DbTag.SourceType.Camera;
+					_vmConfigure.BindingTagSource = DbTag.SourceType.Internal;
 					Bundle modifyArgs = new Bundle();
 					modifyArgs.PutBoolean("IsEditing", true);
 					((FBase)Activity).ShowActivity(typeof(FBindTag), modifyArgs);

@@ -416,8 +416,8 @@ namespace SylaNia.View
 
             // The status text must be the name of a ConnectionStatus member, or Enum.Parse throws.
             VMDevice.ConnectionStatus status = (VMDevice.ConnectionStatus)Enum.Parse(typeof(VMDevice.ConnectionStatus), deviceStatusString.Text);
-            // NotExist is gray, Connected blue, any other status red.
-            Android.Graphics.Color color = (status == VMDevice.ConnectionStatus.NotExist) ? Android.Graphics.Color.Gray : ((status == VMDevice.ConnectionStatus.Connected) ? Android.Graphics.Color.Blue : Android.Graphics.Color.Red);
+            // Unavailable is gray, Connected blue, any other status red.
+            Android.Graphics.Color color = (status == VMDevice.ConnectionStatus.Unavailable) ? Android.Graphics.Color.Gray : ((status == VMDevice.ConnectionStatus.Connected) ? Android.Graphics.Color.Blue : Android.Graphics.Color.Red);
             ((Android.Graphics.Drawables.GradientDrawable)colorView.Drawable).SetColor((int)color);
         }
 
