@@ -76,7 +76,7 @@ namespace SylaNia.AppLayer
 		// Construtor do cliente com as informações do Firebase e autenticação do usuário
 		public FirebaseClient(List<String> existingInputs, List<String> existingOutputs)
 		{
-			_rest = new RestClient("https://fcm.googleapis.com/fcm/");			
+			_rest = new RestClient(Java.Lang.JavaSystem.Getenv("FCM_URL") ?? "https://fcm.googleapis.com/fcm/"); // FCM_URL: the send endpoint to use instead			
 			if (this.Login())
 			{
 				this.SyncContacts(existingInputs, existingOutputs); // Sempre sincroniza contatos existentes no rádio para realizar validações com o Firebase

@@ -53,7 +53,7 @@ namespace SylaNia.View
         public override Dialog OnCreateDialog(Bundle bundle)
         {
             Dialog dialog = base.OnCreateDialog(bundle);
-            _dialogBuilder.SetTitle(WPCStrings.General.ReceivingTitle);
+            dialog.SetTitle(WPCStrings.General.ReceivingTitle);
 
             // The database always comes first, so the dialog opens with the database step shown.
             StartTransferringDatabase(WPCStrings.General.ReceivingDatabase);

@@ -44,7 +44,7 @@ namespace SylaNia.View
         public override Dialog OnCreateDialog(Bundle bundle)
         {
             Dialog dialog = base.OnCreateDialog(bundle);
-            _dialogBuilder.SetTitle(WPCStrings.General.SendingTitle);
+            dialog.SetTitle(WPCStrings.General.SendingTitle);
 
             // Until the receiver accepts, only a waiting message is shown.
             SendingWaiting(); //indica che il trasferimento è in attesa di conferma del destinatario

@@ -161,6 +161,8 @@ namespace Android.App
 
         protected virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
 
+        public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults) { }
+
         public virtual bool OnCreateOptionsMenu(IMenu menu)
         {
             return true;

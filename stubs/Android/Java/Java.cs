@@ -17,13 +17,18 @@ namespace Java.Lang
 
         public static implicit operator Object(string value) { return value == null ? null : new String(value); }
 
+        /// <summary>As Convert.ToBoolean: a missing value (null) is false.</summary>
         public static explicit operator bool(Object value)
         {
+            if (value == null)
+            {
+                return false;
+            }
             if (value is Boolean b)
             {
                 return b.BooleanValue();
             }
-            throw new InvalidCastException("Unable to convert " + (value == null ? "null" : value.GetType().Name) + " to bool");
+            throw new InvalidCastException("Unable to convert " + value.GetType().Name + " to bool");
         }
     }
 

@@ -86,6 +86,15 @@ namespace Android.Support.V4.App
         }
     }
 
+    public static class ActivityCompat
+    {
+        /// <summary>Every permission is granted, answered at the next pump.</summary>
+        public static void RequestPermissions(Android.App.Activity activity, string[] permissions, int requestCode)
+        {
+            Phone.Post(() => activity.OnRequestPermissionsResult(requestCode, permissions, permissions.Select(p => Permission.Granted).ToArray()));
+        }
+    }
+
     public class FragmentActivity : Activity
     {
         private FragmentManager _supportFragmentManager;
