@@ -36,8 +36,10 @@ namespace AppTests
             string app = Path.Combine(storage, "SylaNia");
             Assert.True(File.Exists(Path.Combine(app, "Database", "WPC.db")));
             Assert.True(File.Exists(Path.Combine(app, "MyCollection", "Basic1.jpg")));
-            Assert.Contains(Device.Services, x => x is ControllerService);
-            var main = ((WPCApp)Device.App).MainVM;
+            var wpcApp = (WPCApp)Device.App;
+            Assert.IsType<ControllerService>(wpcApp.Service);
+            Assert.False(wpcApp.FireClient.IsUserAuthenticated);
+            var main = wpcApp.MainVM;
             Assert.False(main.DBNeedsUpdate);
             Assert.Equal(new[] { "Basic", "Tutorial" }, main.DatabaseVM.OwnCategories.Select(x => x.Name));
             Assert.DoesNotContain("menu_main_connections_devices", Device.Screen());
