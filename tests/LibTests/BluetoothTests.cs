@@ -78,7 +78,7 @@ namespace LibTests
                 Thread.Sleep(1500);
                 board.SetTags("E200000000000002");
                 Phone.WaitFor(() => { lock (played) return played.Contains("Basic 2"); });
-                Assert.Contains("beep found", board.LogLines);
+                Phone.WaitFor(() => board.LogLines.Contains("beep found"));
 
                 wand.Stop();
                 Phone.WaitFor(() => !main.DevicesVM.IsInputDeviceConnected(WandAddress));

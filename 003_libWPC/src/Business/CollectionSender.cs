@@ -187,13 +187,15 @@ namespace libWPC.Business
                             continue;
                     }
                 }
-                else if (_buffer.Equals("NO"))
+                // After a deny or a termination the receiver's reader polls again at once, so
+                // a poll may follow these answers in the same read.
+                else if (_buffer.StartsWith("NO"))
                 {
                     // Denied
                     _buffer = string.Empty;
                     Terminate(libWPCStrings.General.SharingDenied);
                 }
-                else if (_buffer.Equals("Terminated"))
+                else if (_buffer.StartsWith("Terminated"))
                 {
                     // Cancelled
                     _buffer = string.Empty;
