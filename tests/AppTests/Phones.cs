@@ -1,0 +1,145 @@
+// Test helper: the phones the app tests drive. The phone of this process (Android.Driver.Device) is
+// started once and shared by the tests that need it; host-example processes (stubs/AndroidHost)
+// are phones on their own storage folders, driven line by line.
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using System.Threading;
+using Android.Driver;
+using SylaNia.AppLayer;
+using Xunit;
+
+namespace AppTests
+{
+    internal static class Phones
+    {
+        private static string _storage;
+
+        /// <summary>The screen of this process's phone when it had started.</summary>
+        public static string FirstScreen { get; private set; }
+
+        public static string NewStorage()
+        {
+            string storage = Path.Combine(Path.GetTempPath(), "sylania-apptests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(storage);
+            return storage;
+        }
+
+        /// <summary>The storage folder of this process's phone, started at the first call.</summary>
+        public static string InProcess()
+        {
+            if (_storage == null)
+            {
+                _storage = NewStorage();
+                Environment.SetEnvironmentVariable("EXTERNAL_STORAGE", _storage);
+                Environment.SetEnvironmentVariable("FIREBASE_DIR", Path.Combine(_storage, "firebase"));
+                Device.Start(typeof(WPCApp).Assembly);
+                Device.Launch();
+                FirstScreen = Device.Screen();
+            }
+            return _storage;
+        }
+
+        /// <summary>The host example on the storage folder, given the actions and then quit; its whole output.</summary>
+        public static string Host(string storage, params string[] actions)
+        {
+            using (var phone = new HostPhone(storage))
+            {
+                foreach (string action in actions)
+                    phone.Do(action);
+                return phone.Output;
+            }
+        }
+    }
+
+    /// <summary>A host-example process: a phone on its own storage folder.</summary>
+    internal sealed class HostPhone : IDisposable
+    {
+        private readonly Process _process;
+        private readonly StringBuilder _output = new StringBuilder();
+
+        public HostPhone(string storage, string firebase = null)
+        {
+            Storage = storage;
+            var start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "AndroidHost.dll") + "\" \"" + storage + "\"")
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                UseShellExecute = false,
+            };
+            start.Environment["FIREBASE_DIR"] = firebase ?? Path.Combine(storage, "firebase");
+            start.Environment.Remove("FCM_URL");
+            _process = Process.Start(start);
+            _process.OutputDataReceived += (sender, e) =>
+            {
+                lock (_output)
+                    _output.AppendLine(e.Data);
+            };
+            _process.BeginOutputReadLine();
+        }
+
+        public string Storage { get; }
+
+        public string Output
+        {
+            get
+            {
+                lock (_output)
+                    return _output.ToString();
+            }
+        }
+
+        /// <summary>Does the action; returns what the host printed for it (the screen after it).</summary>
+        public string Do(string action)
+        {
+            int from = Output.Length;
+            _process.StandardInput.WriteLine(action);
+            _process.StandardInput.WriteLine("wait 0");
+            string printed = null;
+            SpinWait.SpinUntil(() =>
+            {
+                string output = Output;
+                int end = output.IndexOf("> wait 0", from, StringComparison.Ordinal);
+                if (end < 0)
+                    return false;
+                printed = output.Substring(from, end - from);
+                return true;
+            }, 60000);
+            Assert.True(printed != null, "the host did not answer " + action + ":\n" + Output.Substring(from));
+            return printed;
+        }
+
+        /// <summary>Waits (letting the phone run) until the screen shows the text; returns what was printed meanwhile.</summary>
+        public string Until(string text, int timeoutMs = 20000)
+        {
+            var printed = new StringBuilder();
+            DateTime end = DateTime.UtcNow.AddMilliseconds(timeoutMs);
+            do
+            {
+                printed.Append(Do("wait 100"));
+                if (printed.ToString().Contains(text))
+                    return printed.ToString();
+            }
+            while (DateTime.UtcNow < end);
+            Assert.Fail("\"" + text + "\" did not show:\n" + printed);
+            return null;
+        }
+
+        public void Dispose()
+        {
+            try
+            {
+                _process.StandardInput.WriteLine("quit");
+                _process.StandardInput.Close();
+            }
+            catch (IOException)
+            {
+            }
+            if (!_process.WaitForExit(20000))
+                _process.Kill(true);
+            _process.WaitForExit();
+            _process.Dispose();
+        }
+    }
+}
