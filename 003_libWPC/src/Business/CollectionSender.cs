@@ -193,7 +193,7 @@ namespace libWPC.Business
                 {
                     // Denied
                     _buffer = string.Empty;
-                    Terminate(libWPCStrings.General.SharingDenied);
+                    Terminate(string.Format(libWPCStrings.General.SharingDenied, ViewModel.VMMain.Instance.DevicesVM.GetDevice(_targetDevice.DeviceAddress).Name));
                 }
                 else if (_buffer.StartsWith("Terminated"))
                 {

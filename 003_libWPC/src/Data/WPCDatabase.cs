@@ -323,8 +323,6 @@ namespace libWPC.Data
                         var cardName = sr.ReadLine();
                         sr.Close();
 
-                        // Names are looked up inside the new collection only, so a name the record
-                        // does not match resolves to null.
                         // A basic card is never exported, so it is the receiver's own one, as for tags.
                         var category = GetCategory(categoryName, dbCollection);
                         var internalCard = GetOwnedCard(cardName);

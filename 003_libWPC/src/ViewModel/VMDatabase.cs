@@ -262,7 +262,6 @@ namespace libWPC.ViewModel {
 			vmUser.PropertyChanged -= On_User_PropertyChanged;
 			_users.Remove(vmUser);
 			RaisePropertyChanged(nameof(Users));
-			RaisePropertyChanged(nameof(CurrentUser));
 
 			// Uncategorized Category:
 			uncategorized.PropertyChanged -= On_Category_PropertyChanged;
@@ -280,7 +279,10 @@ namespace libWPC.ViewModel {
 				_bookmarks.Remove(x);
 			});
 
-			return _database.DelUser(vmUser.Data);
+			// The database chooses the next current user.
+			var deleted = _database.DelUser(vmUser.Data);
+			RaisePropertyChanged(nameof(CurrentUser));
+			return deleted;
 		}
 
 		public bool DelUserAt(int userIndex) {

@@ -70,9 +70,10 @@ namespace libWPC.ViewModel
 
 		/// <summary>
 		/// Touched both from the device events and from timer callbacks, which System.Timers raises
-		/// on thread-pool threads. The list has no locking.
+		/// on thread-pool threads; both hold _deviceEventsLock.
 		/// </summary>
 		private List<DeviceTimer> _deviceTimers = new List<DeviceTimer>();
+		private readonly object _deviceEventsLock = new object();
 
 		public bool DBNeedsUpdate => _env.Database.DataNeedsUpdate;
 
@@ -232,10 +233,12 @@ namespace libWPC.ViewModel
 
 			// Devices.
 			_vmDevices = new VMManageDevices(_env);
-			_vmDevices.ReceivedNewTags += On_DevicesVM_ReceivedNewTags;
-			_vmDevices.ReceivedNewData += On_DevicesVM_ReceivedNewData;
-			_vmDevices.FoundDevice     += On_DevicesVM_FoundDevice;
-			_vmDevices.LostDevice      += On_DevicesVM_LostDevice;
+			// Each reader reports on its own thread; they share one database context, so their
+			// events are handled one at a time.
+			_vmDevices.ReceivedNewTags += (s, d, t, c) => { lock (_deviceEventsLock) On_DevicesVM_ReceivedNewTags(s, d, t, c); };
+			_vmDevices.ReceivedNewData += (s, d, data) => { lock (_deviceEventsLock) On_DevicesVM_ReceivedNewData(s, d, data); };
+			_vmDevices.FoundDevice     += (s, d, i) => { lock (_deviceEventsLock) On_DevicesVM_FoundDevice(s, d, i); };
+			_vmDevices.LostDevice      += (s, d, i) => { lock (_deviceEventsLock) On_DevicesVM_LostDevice(s, d, i); };
 
 			// Collections.
 			_vmCollections = new VMCollections();
@@ -314,7 +317,7 @@ namespace libWPC.ViewModel
             timer.IsInput = isInput;
             timer.Timer = new Timer(_lostDeviceDelay);
             timer.Timer.AutoReset = false;
-            timer.Timer.Elapsed += On_DeviceTimer_Elapsed;
+            timer.Timer.Elapsed += (s, e) => { lock (_deviceEventsLock) On_DeviceTimer_Elapsed(s, e); };
 
             _deviceTimers.Add(timer);
 
@@ -356,9 +359,12 @@ namespace libWPC.ViewModel
 		{
 			_env.LoadDB(fileDatabase);
 			DatabaseVM = new VMDatabase(_env.Database);
+			_settings = _env.Database.Settings;
 		}
 		public void DisconnectFromDatabase()
 		{
+			_env.Database.Dispose();
+			Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
 		}
 		public void UpdateDBVersion()
 		{

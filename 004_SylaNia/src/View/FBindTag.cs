@@ -98,14 +98,20 @@ namespace SylaNia.View
 			_bindings.Add( new Common.AndroidBinding( this, _vmConfigure, "BindingCard", string.Empty, this, "SelectedCard" ) );
 			_bindings.Add( new Common.AndroidBinding( this, _vmConfigure, "BindingTagSource", string.Empty, this, "SelectedSource" ) );
 			_bindings.Add( new Common.AndroidBinding( this, _vmConfigure, "BindingTag", string.Empty, _tagCode, "Text" ) );
+		}
 
-			// Binding starts only after every binding is registered; OnDestroy stops it again.
+		// Binding is on while this screen is in front: an instance that is finishing is paused
+		// before the next one resumes.
+		protected override void OnResume()
+		{
+			base.OnResume();
+
 			_vmConfigure.StartBinding();
 		}
-		
-		protected override void OnDestroy()
+
+		protected override void OnPause()
 		{
-			base.OnDestroy();
+			base.OnPause();
 
 			_vmConfigure.StopBinding();
 		}

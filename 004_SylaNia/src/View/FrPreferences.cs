@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Android.App;
 using Android.Content;
 using Android.OS;
@@ -213,6 +214,12 @@ namespace SylaNia.View
 
             //Riconnetti database "default"
             _vmMain.ConnectToDatabase(defaultDatabaseFile);
+
+            // As at a start: the first user is current and the main screen is rebuilt on the new data.
+            _vmMain.DatabaseVM.CurrentUser = _vmMain.DatabaseVM.Users.First();
+            Intent openFMain = new Intent(Activity, typeof(FMain));
+            openFMain.AddFlags(ActivityFlags.ClearTask | ActivityFlags.NewTask);
+            StartActivity(openFMain);
         }
 
         public void On_RestoreDatabase_NegativeClick(object sender, DialogClickEventArgs e)

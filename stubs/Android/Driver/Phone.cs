@@ -416,8 +416,8 @@ namespace Android.Driver
                 }
                 if (existing != null)
                 {
-                    top = Top;
-                    if (top != null && top != existing && top.Resumed)
+                    top = Stack.LastOrDefault(a => a.Resumed);
+                    if (top != null && top != existing)
                     {
                         top.PerformPause();
                     }
@@ -433,8 +433,10 @@ namespace Android.Driver
                     return;
                 }
             }
-            Activity previous = Top;
-            if (previous != null && previous.Resumed)
+            // As on Android, the resumed activity is paused (even one that is finishing) before the
+            // next one is created; a finishing one is stopped and destroyed after.
+            Activity previous = Stack.LastOrDefault(a => a.Resumed);
+            if (previous != null)
             {
                 previous.PerformPause();
             }
