@@ -1,7 +1,8 @@
 // The host example: it does the part of Android in running the app and no more. It sets the
 // external-storage folder (first argument, else the variable EXTERNAL_STORAGE, else ./storage),
 // creates the app's [Application] class, runs OnCreate, starts the MainLauncher activity, then reads
-// user actions from standard input, one a line, and prints the screen after each (see Usage).
+// user actions from standard input, one a line, and prints the screen after each (see Usage);
+// quit or the end of the input ends the process.
 using System;
 using System.Globalization;
 using System.IO;
@@ -49,6 +50,8 @@ namespace AndroidHost
                 }
                 Console.WriteLine(Device.Screen());
             }
+            // The app's threads (readers, scouting, listener) are not background threads: end them too.
+            Environment.Exit(0);
             return 0;
         }
 

@@ -1,8 +1,8 @@
 // Stand-in for an RFID wand or board (a Bluetooth serial reader) speaking the protocol of
 // libRFIDBusiness over loopback TCP.
 // Usage: RfidReader <port> [wand|board]; then one line at a time on standard input: tag codes
-// separated by spaces (held by the wand, which uses the first, or lying on the board), an empty
-// line or "-" to clear them, "quit" to end.
+// separated by spaces (the wand reads the first, once for each line; they lie on the board until
+// cleared), an empty line or "-" to clear them, "quit" to end.
 using System;
 using System.Threading;
 

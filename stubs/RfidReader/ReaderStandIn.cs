@@ -1,7 +1,8 @@
 // Stand-in for an RFID wand or board (a Bluetooth serial reader) speaking the protocol of
 // libRFIDBusiness over loopback TCP: the connecting phone first sends its own address and "\n",
 // then commands ending in "\r\n". Answers the status query, the wand poll and the board
-// inventory with the tags set on it; beeps, reader type and auto-off are only logged.
+// inventory with the tags set on it (a wand reports the first once, as it reads it; the board
+// lists them all at each query); beeps, reader type and auto-off are only logged.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -30,6 +31,7 @@ namespace RfidReader
         private readonly object _lock = new object();
         private readonly List<string> _log = new List<string>();
         private string[] _tags = new string[0];
+        private string _unread;
         private TcpListener _listener;
         private TcpClient _client;
         private Thread _thread;
@@ -51,7 +53,7 @@ namespace RfidReader
         /// <summary>The auto-off seconds last set by SetAutoOffDevice, -1 until set.</summary>
         public int AutoOffSeconds { get; private set; }
 
-        /// <summary>The tags now held (a wand answers with the first) or lying on the board.</summary>
+        /// <summary>The tags now held (a wand answers the next poll with the first) or lying on the board.</summary>
         public string[] Tags { get { return (string[])_tags.Clone(); } }
 
         /// <summary>Raised with each line of the log.</summary>
@@ -70,6 +72,7 @@ namespace RfidReader
         public void SetTags(params string[] tags)
         {
             _tags = tags == null ? new string[0] : (string[])tags.Clone();
+            _unread = _tags.Length > 0 ? _tags[0] : null;
             Write("tags: " + (_tags.Length == 0 ? "(none)" : string.Join(" ", _tags)));
         }
 
@@ -180,8 +183,9 @@ namespace RfidReader
             }
             if (command == _poll)
             {
-                // A wand always answers, or the reader drops the link after 600 ms.
-                string reply = !IsBoard && tags.Length > 0 ? _poll + tags[0] + "\r\n" : _poll + "\r\n";
+                // A wand always answers, or the reader drops the link after 600 ms; a tag only once.
+                string tag = IsBoard ? null : Interlocked.Exchange(ref _unread, null);
+                string reply = _poll + tag + "\r\n";
                 Write("poll: " + reply.Trim());
                 return reply;
             }

@@ -1,8 +1,9 @@
-// Stand-in for Android.Content.PM (Mono.Android): package info (the version is the app assembly's),
+// Stand-in for Android.Content.PM (Mono.Android): package info (the version is the app manifest's),
 // intent resolution (a viewer answers ACTION_VIEW), permissions and manifest enums.
 using System;
 using System.Collections.Generic;
-using System.Reflection;
+using System.IO;
+using System.Xml.Linq;
 using Android.Driver;
 using Android.Graphics;
 using Android.Graphics.Drawables;
@@ -38,12 +39,15 @@ namespace Android.Content.PM
 
     public class PackageInfo : Java.Lang.Object
     {
-        internal PackageInfo(string versionName)
+        internal PackageInfo(string versionName, int versionCode)
         {
             VersionName = versionName;
+            VersionCode = versionCode;
         }
 
         public string VersionName { get; }
+
+        public int VersionCode { get; }
     }
 
     public class ResolveInfo : Java.Lang.Object
@@ -67,13 +71,11 @@ namespace Android.Content.PM
 
         public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags)
         {
-            Assembly app = ResourceTable.AppAssembly;
-            string version = app?.GetCustomAttribute<AssemblyInformationalVersionAttribute>()?.InformationalVersion;
-            if (version != null && version.Contains("+"))
-            {
-                version = version.Substring(0, version.IndexOf('+'));
-            }
-            return new PackageInfo(version ?? app?.GetName().Version?.ToString() ?? "1.0");
+            // Properties/AndroidManifest.xml next to the app's Resources/ (the host example copies it there).
+            string manifest = Path.Combine(ResourceTable.Directory, "Properties", "AndroidManifest.xml");
+            XElement root = File.Exists(manifest) ? XDocument.Load(manifest).Root : null;
+            XNamespace android = "http://schemas.android.com/apk/res/android";
+            return new PackageInfo((string)root?.Attribute(android + "versionName") ?? "1.0", (int?)root?.Attribute(android + "versionCode") ?? 1);
         }
 
         public IList<ResolveInfo> QueryIntentActivities(Intent intent, PackageInfoFlags flags)

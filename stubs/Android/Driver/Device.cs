@@ -45,7 +45,10 @@ namespace Android.Driver
 
         public override string ToString()
         {
-            return "#" + Id + " " + Title + ": " + Text + (Number > 0 ? " (" + Number + ")" : string.Empty) + (Cancelled ? " [gone]" : string.Empty);
+            return "#" + Id + " " + Title + ": " + Text + (Number > 0 ? " (" + Number + ")" : string.Empty)
+                + ((_notification.Defaults & Android.Support.V4.App.NotificationCompat.DefaultSound) != 0 ? " [sound]" : string.Empty)
+                + ((_notification.Defaults & Android.Support.V4.App.NotificationCompat.DefaultVibrate) != 0 ? " [vibrate]" : string.Empty)
+                + (Cancelled ? " [gone]" : string.Empty);
         }
     }
 
