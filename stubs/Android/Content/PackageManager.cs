@@ -71,7 +71,7 @@ namespace Android.Content.PM
 
         public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags)
         {
-            // Properties/AndroidManifest.xml next to the app's Resources/ (the host example copies it there).
+            // Properties/AndroidManifest.xml next to the app's Resources/ (the app's build copies it there).
             string manifest = Path.Combine(ResourceTable.Directory, "Properties", "AndroidManifest.xml");
             XElement root = File.Exists(manifest) ? XDocument.Load(manifest).Root : null;
             XNamespace android = "http://schemas.android.com/apk/res/android";
