@@ -1,0 +1,83 @@
+using System.Linq;
+using Android.Driver;
+using SylaNia.AppLayer;
+using Xunit;
+
+namespace AppTests
+{
+    public class PlayTests
+    {
+        /// <summary>Start, category, card: a basic card plays; a tag plays its bound card, an unbound one the unknown card; others need premium.</summary>
+        [Fact]
+        public void A2_ChoosingACardOrReadingATagPlaysItsCard()
+        {
+            using (var phone = new HostPhone(Phones.NewStorage()))
+            {
+                phone.Act("tap main_start");
+                Assert.Contains("activity FChooseCard \"Basic\"", phone.Act("tap FrChooseCategory_CategoryImage"));
+                string played = phone.Act("tap CardImage");
+                Assert.Contains("activity FPreviewCard \"Basic 1\"", played);
+                Assert.Contains("text_Message TextView \"Yes\"", played);
+                Assert.Contains("notification #1 Basic 1: Yes (1)", played);
+                Assert.Contains("spoken: Yes", played);
+
+                phone.Act("back");
+                phone.Act("back");
+                phone.Act("back");
+                phone.Act("menu menu_main_collections");
+                phone.Act("tap EditMyCollection");
+                phone.Act("tap FCollection_Tags");
+                phone.Act("menu ConfigureTagsMenu_BindTag");
+                Assert.Contains("text_TagCode TextView \"0B0A\"", phone.Act("nfc 0A0B"));
+                phone.Act("select list_Cards 1");
+                Assert.Contains("row 0: 0B0A | Basic 2 | Internal", phone.Act("tap button_Bind"));
+                phone.Act("back");
+                phone.Act("back");
+                phone.Act("back");
+
+                string tagged = phone.Act("nfc 0A0B");
+                Assert.Contains("activity FPreviewCard \"Basic 2\"", tagged);
+                Assert.Contains("spoken: No", tagged);
+                phone.Act("back");
+                string unknown = phone.Act("nfc 0C0D");
+                Assert.Contains("activity FPreviewCard \"Unknown card\"", unknown);
+                Assert.Contains("spoken: This tag is not bound to any card", unknown);
+                phone.Act("back");
+
+                phone.Act("menu menu_main_history");
+                phone.Act("tap SelectToDate");
+                phone.Act("date 2099-01-01");
+                phone.Act("time 00:00");
+                string rows = phone.Act("tap FilterButton");
+                Assert.Contains("row 0: Unknown card | NFC", rows);
+                Assert.Contains("row 1: Basic 2 | NFC", rows);
+                Assert.Contains("row 2: Basic 1 | Touch", rows);
+            }
+
+            // A card that is not basic asks for premium on the unpaid phone (this process's) and does not play.
+            Phones.InProcess();
+            var database = ((WPCApp)Device.App).MainVM.DatabaseVM;
+            var card = database.AddCard("T1 premium card", "Pay first", "", "", 1, -1, -1, false);
+            int records = database.CurrentUserHistory.Count();
+            try
+            {
+                Device.Tap("main_start");
+                Device.Swipe("chooseCategory_pager", ((WPCApp)Device.App).MainVM.PlayVM.SelectableCategories.Count);
+                Device.Tap("FrChooseCategory_CategoryImage");
+                Device.Menu("menu_choosecard_list");
+                Device.TapRow("Cards", ((WPCApp)Device.App).MainVM.PlayVM.SelectableCards.ToList().IndexOf(card));
+
+                string screen = Device.Screen();
+                Assert.Contains("This function needs the premium version.", screen);
+                Assert.DoesNotContain("FPreviewCard", screen);
+                Assert.Equal(records, database.CurrentUserHistory.Count());
+            }
+            finally
+            {
+                while (Device.OpenDialog != null || Device.CurrentActivity.GetType().Name != "FMain")
+                    Device.Back();
+                database.DelCard(card);
+            }
+        }
+    }
+}
