@@ -13,12 +13,12 @@ namespace AppTests
             string storage = Phones.NewStorage();
             using (var phone = new HostPhone(storage))
             {
-                phone.Act("menu menu_main_preferences");
-                Assert.Contains("\"Start input devices on boot\" = [x]", phone.Act("pref StartInputOnBoot"));
-                phone.Act("back");
-                Assert.Contains("(no activity)", phone.Act("back"));
-                Assert.Contains("(no activity)", phone.Act("boot"));
-                string tagged = phone.Act("nfc 0A0B");
+                phone.Do("menu menu_main_preferences");
+                Assert.Contains("\"Start input devices on boot\" = [x]", phone.Do("pref StartInputOnBoot"));
+                phone.Do("back");
+                Assert.Contains("(no activity)", phone.Do("back"));
+                Assert.Contains("(no activity)", phone.Do("boot"));
+                string tagged = phone.Do("nfc 0A0B");
                 Assert.Contains("activity FPreviewCard \"Unknown card\"", tagged);
                 Assert.Contains("notification #1 Unknown card: This tag is not bound to any card (1)", tagged);
                 Assert.DoesNotContain(InputStarted, phone.Output);
@@ -26,9 +26,9 @@ namespace AppTests
 
             using (var phone = new HostPhone(storage))
             {
-                phone.Act("menu menu_main_preferences");
+                phone.Do("menu menu_main_preferences");
                 Assert.Contains(InputStarted, phone.Output);
-                Assert.Contains("\"Start input devices on boot\" = [ ]", phone.Act("pref StartInputOnBoot"));
+                Assert.Contains("\"Start input devices on boot\" = [ ]", phone.Do("pref StartInputOnBoot"));
             }
 
             Assert.DoesNotContain(InputStarted, Phones.Host(storage, "screen"));

@@ -10,26 +10,26 @@ namespace AppTests
         {
             using (var phone = new HostPhone(Phones.NewStorage()))
             {
-                string credits = phone.Act("menu menu_main_credits");
+                string credits = phone.Do("menu menu_main_credits");
                 Assert.Contains("FCredits_AppTitle TextView \"SylaNia\"", credits);
                 Assert.Contains("FCredits_AppVersion TextView \"1.0\"\n", credits);
-                string science = phone.Act("tap FCredits_SciInfo");
+                string science = phone.Do("tap FCredits_SciInfo");
                 Assert.Contains("activity FSciInfo", science);
                 Assert.Matches("FSciInfo_Text TextView \"[^\"]{20,}", science);
-                Assert.Contains("activity FCredits", phone.Act("menu home"));
-                phone.Act("back");
+                Assert.Contains("activity FCredits", phone.Do("menu home"));
+                phone.Do("back");
 
-                phone.Act("menu menu_main_collections");
-                phone.Act("tap EditMyCollection");
-                phone.Act("tap FCollection_Cards");
-                Assert.Contains("This function needs the premium version.", phone.Act("menu ConfigureCardsMenu_AddCard"));
-                Assert.Contains("activity FPremium \"Go premium\"", phone.Act("button positive"));
-                phone.Act("tap premium99");
-                string unpaid = phone.Act("tap premium_month");
+                phone.Do("menu menu_main_collections");
+                phone.Do("tap EditMyCollection");
+                phone.Do("tap FCollection_Cards");
+                Assert.Contains("This function needs the premium version.", phone.Do("menu ConfigureCardsMenu_AddCard"));
+                Assert.Contains("activity FPremium \"Go premium\"", phone.Do("button positive"));
+                phone.Do("tap premium99");
+                string unpaid = phone.Do("tap premium_month");
                 Assert.DoesNotContain("Premium version active", unpaid);
                 Assert.Contains("activity FPremium", unpaid);
-                phone.Act("back");
-                string still = phone.Act("menu ConfigureCardsMenu_AddCard");
+                phone.Do("back");
+                string still = phone.Do("menu ConfigureCardsMenu_AddCard");
                 Assert.Contains("This function needs the premium version.", still);
                 Assert.DoesNotContain("FEditCard", still);
             }

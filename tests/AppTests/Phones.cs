@@ -100,10 +100,11 @@ namespace AppTests
             SpinWait.SpinUntil(() =>
             {
                 string output = Output;
-                int end = output.IndexOf("> wait 0", from, StringComparison.Ordinal);
+                int start = output.IndexOf("> " + action.Trim(), from, StringComparison.Ordinal);
+                int end = start < 0 ? -1 : output.IndexOf("> wait 0", start, StringComparison.Ordinal);
                 if (end < 0)
                     return false;
-                printed = output.Substring(from, end - from);
+                printed = output.Substring(start, end - start);
                 return true;
             }, 60000);
             Assert.True(printed != null, "the host did not answer " + action + ":\n" + Output.Substring(from));

@@ -13,42 +13,42 @@ namespace AppTests
         {
             using (var phone = new HostPhone(Phones.NewStorage()))
             {
-                phone.Act("tap main_start");
-                Assert.Contains("activity FChooseCard \"Basic\"", phone.Act("tap FrChooseCategory_CategoryImage"));
-                string played = phone.Act("tap CardImage");
+                phone.Do("tap main_start");
+                Assert.Contains("activity FChooseCard \"Basic\"", phone.Do("tap FrChooseCategory_CategoryImage"));
+                string played = phone.Do("tap CardImage");
                 Assert.Contains("activity FPreviewCard \"Basic 1\"", played);
                 Assert.Contains("text_Message TextView \"Yes\"", played);
                 Assert.Contains("notification #1 Basic 1: Yes (1)", played);
                 Assert.Contains("spoken: Yes", played);
 
-                phone.Act("back");
-                phone.Act("back");
-                phone.Act("back");
-                phone.Act("menu menu_main_collections");
-                phone.Act("tap EditMyCollection");
-                phone.Act("tap FCollection_Tags");
-                phone.Act("menu ConfigureTagsMenu_BindTag");
-                Assert.Contains("text_TagCode TextView \"0B0A\"", phone.Act("nfc 0A0B"));
-                phone.Act("select list_Cards 1");
-                Assert.Contains("row 0: 0B0A | Basic 2 | Internal", phone.Act("tap button_Bind"));
-                phone.Act("back");
-                phone.Act("back");
-                phone.Act("back");
+                phone.Do("back");
+                phone.Do("back");
+                phone.Do("back");
+                phone.Do("menu menu_main_collections");
+                phone.Do("tap EditMyCollection");
+                phone.Do("tap FCollection_Tags");
+                phone.Do("menu ConfigureTagsMenu_BindTag");
+                Assert.Contains("text_TagCode TextView \"0B0A\"", phone.Do("nfc 0A0B"));
+                phone.Do("select list_Cards 1");
+                Assert.Contains("row 0: 0B0A | Basic 2 | Internal", phone.Do("tap button_Bind"));
+                phone.Do("back");
+                phone.Do("back");
+                phone.Do("back");
 
-                string tagged = phone.Act("nfc 0A0B");
+                string tagged = phone.Do("nfc 0A0B");
                 Assert.Contains("activity FPreviewCard \"Basic 2\"", tagged);
                 Assert.Contains("spoken: No", tagged);
-                phone.Act("back");
-                string unknown = phone.Act("nfc 0C0D");
+                phone.Do("back");
+                string unknown = phone.Do("nfc 0C0D");
                 Assert.Contains("activity FPreviewCard \"Unknown card\"", unknown);
                 Assert.Contains("spoken: This tag is not bound to any card", unknown);
-                phone.Act("back");
+                phone.Do("back");
 
-                phone.Act("menu menu_main_history");
-                phone.Act("tap SelectToDate");
-                phone.Act("date 2099-01-01");
-                phone.Act("time 00:00");
-                string rows = phone.Act("tap FilterButton");
+                phone.Do("menu menu_main_history");
+                phone.Do("tap SelectToDate");
+                phone.Do("date 2099-01-01");
+                phone.Do("time 00:00");
+                string rows = phone.Do("tap FilterButton");
                 Assert.Contains("row 0: Unknown card | NFC", rows);
                 Assert.Contains("row 1: Basic 2 | NFC", rows);
                 Assert.Contains("row 2: Basic 1 | Touch", rows);

@@ -360,6 +360,7 @@ namespace libWPC.ViewModel
 			_env.LoadDB(fileDatabase);
 			DatabaseVM = new VMDatabase(_env.Database);
 			_settings = _env.Database.Settings;
+			_vmDevices?.LoadDevices();
 		}
 		public void DisconnectFromDatabase()
 		{

@@ -434,10 +434,11 @@ namespace libInterfaces.ViewModel
         #region Dispositivos asociados
 
         // Transforma los registros correspondientes a dispositivos en vm-dispositivos, organizandolos en consecuencia.
-        private void LoadDevices()
+        public void LoadDevices()
         {
             // Every stored device, internal or not, becomes a VMDevice. The Internal and
-            // Associated views split them later.
+            // Associated views split them later. A reload (a restored database) starts afresh.
+            _devices.Clear();
             foreach (DbDevice model in _env.Database.AllDevices)
                 _devices.Add(new VMDevice(model, _env));
         }
