@@ -1,0 +1,95 @@
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using RfidReader;
+using Xunit;
+using static AppTests.CollectionsTests;
+
+namespace AppTests
+{
+    public class ConnectionsTests
+    {
+        private const string Tag = "E200000000000007";
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        /// <summary>A host phone with a wand stand-in and a bonded friend: add, remove, switch, status colours, found/lost, a wand tag plays its card, the switches kept after a restart.</summary>
+        [Fact]
+        public void A6_BondedDevicesAreAddedSwitchedAndRememberedAndAWandTagPlaysItsCard()
+        {
+            string storage = Phones.NewStorage();
+            var wand = new ReaderStandIn(FreePort(), false);
+            wand.Start();
+            File.WriteAllText(Path.Combine(storage, "bluetooth.txt"), "AA:00:00:00:00:09 " + FreePort() + " Phone\n"
+                + "AA:00:00:00:00:01 " + wand.Port + " Wand\nAA:00:00:00:00:02 " + FreePort() + " Friend\n");
+            try
+            {
+                using (var phone = new HostPhone(storage))
+                {
+                    phone.Do("menu menu_main_connections");
+                    string bonded = Act(phone, "menu AddMnu");
+                    Assert.Contains("\"Friend\"", bonded);
+                    Assert.Contains("row 0: Wand | Unknown | gray | Unavailable", Act(phone, "choose " + RowOf(bonded, "\"Wand\"")));
+                    Assert.Contains("dialog \"Switching the input devices\"", Act(phone, "menu SwitchConnectionsMnu"));
+                    phone.Until("row 0: Wand | Wand | blue | Connected");
+                    Assert.Contains("SwitchConnectionsMnu \"On/Off\" [PowerConnectionOn]", phone.Until("[PowerConnectionOn]"));
+
+                    phone.Do("swipe pager 1");
+                    phone.Do("menu AddMnu");
+                    Assert.Contains("row 0: Friend | Mobile Phone | gray | Unavailable", Act(phone, "choose " + RowOf(bonded, "\"Friend\"")));
+                    phone.Do("menu SwitchConnectionsMnu");
+                    phone.Until("row 0: Friend | Mobile Phone | red | Disconnected");
+                    phone.Until("[PowerConnectionOn]");
+                    phone.Do("menu SwitchConnectionsMnu");
+                    Assert.Contains("row 0: Friend | Mobile Phone | gray | Unavailable", phone.Until("[PowerConnectionOff]"));
+                    phone.Do("long DevicesList 0");
+                    Assert.DoesNotContain("row 0:", Act(phone, "choose 0"));
+
+                    phone.Do("swipe pager 0");
+                    wand.Stop();
+                    Assert.Contains("row 0: Wand | Unknown | red | Disconnected", phone.Until("Wand: Reader device left the network", 40000));
+                    wand = new ReaderStandIn(wand.Port, false);
+                    wand.Start();
+                    Assert.Contains("row 0: Wand | Wand | blue | Connected", phone.Until("Device events: 2 new device events", 40000));
+
+                    phone.Do("menu home");
+                    phone.Do("menu menu_main_collections");
+                    phone.Do("tap EditMyCollection");
+                    phone.Do("tap FCollection_Tags");
+                    phone.Do("menu ConfigureTagsMenu_BindTag");
+                    wand.SetTags(Tag);
+                    phone.Until("text_TagCode TextView \"" + Tag + "\"");
+                    wand.SetTags();
+                    phone.Do("select list_TagSources 2");
+                    phone.Do("select list_Cards 1");
+                    Assert.Contains("row 0: " + Tag + " | Basic 2 | External", Act(phone, "tap button_Bind"));
+                    wand.SetTags(Tag);
+                    Assert.Contains("notification #1 Basic 2", phone.Until("activity FPreviewCard \"Basic 2\""));
+                    wand.SetTags();
+                }
+
+                using (var phone = new HostPhone(storage))
+                {
+                    Assert.Contains("[PowerConnectionOn]", Act(phone, "menu menu_main_connections"));
+                    phone.Until("row 0: Wand | Wand | blue | Connected");
+                    phone.Do("menu SwitchConnectionsMnu");
+                    Assert.Contains("row 0: Wand | Unknown | gray | Unavailable", phone.Until("[PowerConnectionOff]"));
+                    string output = Act(phone, "swipe pager 1");
+                    Assert.Contains("[PowerConnectionOff]", output);
+                    Assert.DoesNotContain("row 0:", output);
+                }
+            }
+            finally
+            {
+                wand.Stop();
+            }
+        }
+    }
+}
