@@ -20,13 +20,6 @@ namespace AppTests
             return int.Parse(line.Replace("row ", string.Empty).Split(' ', ':')[0]);
         }
 
-        /// <summary>What the host printed for the action alone (Do also returns the end of the screen before it).</summary>
-        internal static string Act(HostPhone phone, string action)
-        {
-            string printed = phone.Do(action);
-            return printed.Substring(printed.LastIndexOf("> " + action, StringComparison.Ordinal));
-        }
-
         private static void Premium(bool paid)
         {
             if (paid)
@@ -167,30 +160,30 @@ namespace AppTests
                 phone.Do("tap EditMyCollection");
                 phone.Do("tap FCollection_Tags");
                 phone.Do("menu ConfigureTagsMenu_BindTag");
-                Assert.Contains("text_TagCode TextView \"44332211\"", Act(phone, "nfc 11223344"));
+                Assert.Contains("text_TagCode TextView \"44332211\"", phone.Do("nfc 11223344"));
                 phone.Do("select list_Cards 2");
-                Assert.Contains("row 0: 44332211 | Basic 3 | Internal", Act(phone, "tap button_Bind"));
+                Assert.Contains("row 0: 44332211 | Basic 3 | Internal", phone.Do("tap button_Bind"));
 
                 phone.Do("long FrConfigureTags_Tags 0");
                 phone.Do("choose 0");
-                Assert.Contains("text_TagCode TextView \"88776655\"", Act(phone, "nfc 55667788"));
+                Assert.Contains("text_TagCode TextView \"88776655\"", phone.Do("nfc 55667788"));
                 phone.Do("select list_Cards 0");
-                string rebound = Act(phone, "tap button_Bind");
+                string rebound = phone.Do("tap button_Bind");
                 Assert.Contains("row 0: 88776655 | Basic 1 | Internal", rebound);
                 Assert.DoesNotContain("row 1:", rebound);
 
                 phone.Do("tap FrConfigureTags_Tags 0");
                 phone.Do("menu menu_Edit");
-                Assert.Contains("text_TagCode TextView \"CCBBAA99\"", Act(phone, "nfc 99AABBCC"));
-                Assert.Contains("row 0: CCBBAA99 | Basic 1 | Internal", Act(phone, "tap button_Bind"));
+                Assert.Contains("text_TagCode TextView \"CCBBAA99\"", phone.Do("nfc 99AABBCC"));
+                Assert.Contains("row 0: CCBBAA99 | Basic 1 | Internal", phone.Do("tap button_Bind"));
             }
             using (var phone = new HostPhone(storage))
             {
                 phone.Do("menu menu_main_collections");
                 phone.Do("tap EditMyCollection");
-                Assert.Contains("row 0: CCBBAA99 | Basic 1 | Internal", Act(phone, "tap FCollection_Tags"));
+                Assert.Contains("row 0: CCBBAA99 | Basic 1 | Internal", phone.Do("tap FCollection_Tags"));
                 phone.Do("long FrConfigureTags_Tags 0");
-                Assert.DoesNotContain("row 0:", Act(phone, "choose 1"));
+                Assert.DoesNotContain("row 0:", phone.Do("choose 1"));
             }
         }
     }

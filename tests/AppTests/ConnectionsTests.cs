@@ -34,23 +34,23 @@ namespace AppTests
                 using (var phone = new HostPhone(storage))
                 {
                     phone.Do("menu menu_main_connections");
-                    string bonded = Act(phone, "menu AddMnu");
+                    string bonded = phone.Do("menu AddMnu");
                     Assert.Contains("\"Friend\"", bonded);
-                    Assert.Contains("row 0: Wand | Unknown | gray | Unavailable", Act(phone, "choose " + RowOf(bonded, "\"Wand\"")));
-                    Assert.Contains("dialog \"Switching the input devices\"", Act(phone, "menu SwitchConnectionsMnu"));
+                    Assert.Contains("row 0: Wand | Unknown | gray | Unavailable", phone.Do("choose " + RowOf(bonded, "\"Wand\"")));
+                    Assert.Contains("dialog \"Switching the input devices\"", phone.Do("menu SwitchConnectionsMnu"));
                     phone.Until("row 0: Wand | Wand | blue | Connected");
                     Assert.Contains("SwitchConnectionsMnu \"On/Off\" [PowerConnectionOn]", phone.Until("[PowerConnectionOn]"));
 
                     phone.Do("swipe pager 1");
                     phone.Do("menu AddMnu");
-                    Assert.Contains("row 0: Friend | Mobile Phone | gray | Unavailable", Act(phone, "choose " + RowOf(bonded, "\"Friend\"")));
+                    Assert.Contains("row 0: Friend | Mobile Phone | gray | Unavailable", phone.Do("choose " + RowOf(bonded, "\"Friend\"")));
                     phone.Do("menu SwitchConnectionsMnu");
                     phone.Until("row 0: Friend | Mobile Phone | red | Disconnected");
                     phone.Until("[PowerConnectionOn]");
                     phone.Do("menu SwitchConnectionsMnu");
                     Assert.Contains("row 0: Friend | Mobile Phone | gray | Unavailable", phone.Until("[PowerConnectionOff]"));
                     phone.Do("long DevicesList 0");
-                    Assert.DoesNotContain("row 0:", Act(phone, "choose 0"));
+                    Assert.DoesNotContain("row 0:", phone.Do("choose 0"));
 
                     phone.Do("swipe pager 0");
                     wand.Stop();
@@ -69,7 +69,7 @@ namespace AppTests
                     wand.SetTags();
                     phone.Do("select list_TagSources 2");
                     phone.Do("select list_Cards 1");
-                    Assert.Contains("row 0: " + Tag + " | Basic 2 | External", Act(phone, "tap button_Bind"));
+                    Assert.Contains("row 0: " + Tag + " | Basic 2 | External", phone.Do("tap button_Bind"));
                     wand.SetTags(Tag);
                     Assert.Contains("notification #1 Basic 2", phone.Until("activity FPreviewCard \"Basic 2\""));
                     wand.SetTags();
@@ -77,11 +77,11 @@ namespace AppTests
 
                 using (var phone = new HostPhone(storage))
                 {
-                    Assert.Contains("[PowerConnectionOn]", Act(phone, "menu menu_main_connections"));
+                    Assert.Contains("[PowerConnectionOn]", phone.Do("menu menu_main_connections"));
                     phone.Until("row 0: Wand | Wand | blue | Connected");
                     phone.Do("menu SwitchConnectionsMnu");
                     Assert.Contains("row 0: Wand | Unknown | gray | Unavailable", phone.Until("[PowerConnectionOff]"));
-                    string output = Act(phone, "swipe pager 1");
+                    string output = phone.Do("swipe pager 1");
                     Assert.Contains("[PowerConnectionOff]", output);
                     Assert.DoesNotContain("row 0:", output);
                 }

@@ -90,7 +90,7 @@ namespace AppTests
             }
         }
 
-        /// <summary>Does the action; returns what the host printed for it (the screen after it).</summary>
+        /// <summary>Does the action; returns the screens printed after it (for it and for a following "wait 0").</summary>
         public string Do(string action)
         {
             int from = Output.Length;
@@ -101,7 +101,8 @@ namespace AppTests
             {
                 string output = Output;
                 int start = output.IndexOf("> " + action.Trim(), from, StringComparison.Ordinal);
-                int end = start < 0 ? -1 : output.IndexOf("> wait 0", start, StringComparison.Ordinal);
+                int wait = start < 0 ? -1 : output.IndexOf("> wait 0", start, StringComparison.Ordinal);
+                int end = wait < 0 ? -1 : output.IndexOf(Environment.NewLine + Environment.NewLine, wait, StringComparison.Ordinal);
                 if (end < 0)
                     return false;
                 printed = output.Substring(start, end - start);
