@@ -74,8 +74,9 @@ namespace LibTests
 
                 wand.SetTags("E200000000000001");
                 Phone.WaitFor(() => { lock (played) return played.Contains("Basic 1"); });
+                int logged = wand.LogLines.Length;
                 wand.SetTags();
-                Thread.Sleep(1500);
+                Phone.WaitFor(() => wand.LogLines.Skip(logged).Any(l => l.StartsWith("poll:") && !l.Contains("E200000000000001")));
                 board.SetTags("E200000000000002");
                 Phone.WaitFor(() => { lock (played) return played.Contains("Basic 2"); });
                 Phone.WaitFor(() => board.LogLines.Contains("beep found"));
@@ -157,16 +158,15 @@ namespace LibTests
             }
         }
 
+        /// <summary>What the app test A7 does not see: a file goes in chunks, and a file the receiver has is not sent again.</summary>
         [Fact]
-        public void L11_ACollectionIsSentToAnotherPhoneFilesInChunksAndExistingFilesSkipped()
+        public void L11_FilesAreSentInChunksAndFilesTheReceiverHasAreSkipped()
         {
             int port = FreePort();
             var main = Phone.Start(Line(Phone.Address, port, "Phone") + Line(Phone.Address, port, "Phone"));
-            var db = main.DatabaseVM;
             string picture = Path.Combine(Phone.Storage, "apple.jpg");
-            var bytes = Enumerable.Range(0, 20000).Select(x => (byte)x).ToArray();
-            File.WriteAllBytes(picture, bytes);
-            db.AddCard("Apple", "I want an apple", "file://" + picture, "", 1, -1, -1, false);
+            File.WriteAllBytes(picture, new byte[20000]);
+            main.DatabaseVM.AddCard("Apple", "I want an apple", "file://" + picture, "", 1, -1, -1, false);
             string receivedDir = Directory.CreateDirectory(Path.Combine(Phone.Storage, "Received")).FullName;
 
             // This phone is its own companion: its input reads its own output, as another phone would.
@@ -179,7 +179,6 @@ namespace LibTests
             try
             {
                 Phone.WaitFor(() => main.DevicesVM.IsInputDeviceConnected(Phone.Address) && main.DevicesVM.IsOutputDeviceConnected(Phone.Address));
-                Assert.Equal(VMDevice.DeviceType.Phone, main.DevicesVM.GetDevice(Phone.Address).Type);
                 int chunks = 0;
                 main.PlayVM.ReceivedCollectionRequest += (s, device) =>
                 {
@@ -191,14 +190,9 @@ namespace LibTests
 
                 Assert.True(Send(main));
                 Assert.Equal(3, chunks);
-                Assert.Equal(bytes, File.ReadAllBytes(Path.Combine(receivedDir, "apple.jpg")));
-                var apple = Assert.Single(db.ReceivedCollections).Cards.Single();
-                Assert.Equal("file://" + Path.Combine(receivedDir, "apple.jpg"), apple.Image);
-
                 chunks = 0;
                 Assert.True(Send(main));
                 Assert.Equal(0, chunks);
-                Assert.Single(db.ReceivedCollections);
             }
             finally
             {
