@@ -3,8 +3,6 @@ using System.IO;
 using System.Linq;
 using Android.Driver;
 using libWPC.ViewModel;
-using Plugin.InAppBilling;
-using Plugin.InAppBilling.Abstractions;
 using SylaNia.AppLayer;
 using SylaNia.View;
 using Xunit;
@@ -18,15 +16,6 @@ namespace AppTests
         {
             string line = screen.Split('\n').Select(l => l.Trim()).First(l => (l.StartsWith("row ") || char.IsDigit(l[0])) && l.Contains(text));
             return int.Parse(line.Replace("row ", string.Empty).Split(' ', ':')[0]);
-        }
-
-        private static void Premium(bool paid)
-        {
-            if (paid)
-                InAppBillingStandIn.AddPurchaseForTest(WPCApp.PremiumProduct.premium99.ToString(), ItemType.InAppPurchase);
-            else
-                InAppBillingStandIn.ClearPurchasesForTest();
-            ((WPCApp)Device.App).CheckPremiumPurchase().GetAwaiter().GetResult();
         }
 
         /// <summary>Categories and cards of the own collection (premium), and a received collection, on the phone of this process.</summary>
@@ -47,7 +36,7 @@ namespace AppTests
                 Assert.Contains("dialog \"Go premium\"", Device.Screen());
                 Assert.IsType<FConfigure>(Device.CurrentActivity);
                 Device.Back();
-                Premium(true);
+                Phones.SetPaid(true);
 
                 Device.Menu("ConfigureCategoriesMenu_AddCategory");
                 Device.Type("FEditCategory_Name", "T2 Toys");
@@ -143,7 +132,7 @@ namespace AppTests
             }
             finally
             {
-                Premium(false);
+                Phones.SetPaid(false);
                 while (!(Device.CurrentActivity is FMain))
                     Device.Back();
             }

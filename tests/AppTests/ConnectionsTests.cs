@@ -1,6 +1,4 @@
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using RfidReader;
 using Xunit;
 using static AppTests.CollectionsTests;
@@ -11,24 +9,15 @@ namespace AppTests
     {
         private const string Tag = "E200000000000007";
 
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         /// <summary>A host phone with a wand stand-in and a bonded friend: add, remove, switch, status colours, found/lost, a wand tag plays its card, the switches kept after a restart.</summary>
         [Fact]
         public void A6_BondedDevicesAreAddedSwitchedAndRememberedAndAWandTagPlaysItsCard()
         {
             string storage = Phones.NewStorage();
-            var wand = new ReaderStandIn(FreePort(), false);
+            var wand = new ReaderStandIn(Phones.FreePort(), false);
             wand.Start();
-            File.WriteAllText(Path.Combine(storage, "bluetooth.txt"), "AA:00:00:00:00:09 " + FreePort() + " Phone\n"
-                + "AA:00:00:00:00:01 " + wand.Port + " Wand\nAA:00:00:00:00:02 " + FreePort() + " Friend\n");
+            File.WriteAllText(Path.Combine(storage, "bluetooth.txt"), "AA:00:00:00:00:09 " + Phones.FreePort() + " Phone\n"
+                + "AA:00:00:00:00:01 " + wand.Port + " Wand\nAA:00:00:00:00:02 " + Phones.FreePort() + " Friend\n");
             try
             {
                 using (var phone = new HostPhone(storage))

@@ -4,9 +4,13 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using Android.Driver;
+using Plugin.InAppBilling;
+using Plugin.InAppBilling.Abstractions;
 using SylaNia.AppLayer;
 using Xunit;
 
@@ -39,6 +43,25 @@ namespace AppTests
                 FirstScreen = Device.Screen();
             }
             return _storage;
+        }
+
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        /// <summary>Makes the phone of this process paid or unpaid (the test's own purchase), as the store answers at the app's start.</summary>
+        public static void SetPaid(bool paid)
+        {
+            if (paid)
+                InAppBillingStandIn.AddPurchaseForTest(WPCApp.PremiumProduct.premium99.ToString(), ItemType.InAppPurchase);
+            else
+                InAppBillingStandIn.ClearPurchasesForTest();
+            ((WPCApp)Device.App).CheckPremiumPurchase().GetAwaiter().GetResult();
         }
 
         /// <summary>The host example on the storage folder, given the actions and then quit; its whole output.</summary>

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using Android.Driver;
 using Plugin.InAppBilling;
 using Plugin.InAppBilling.Abstractions;
@@ -21,7 +19,7 @@ namespace AppTests
             string storage = Phones.InProcess();
             var app = (WPCApp)Device.App;
             string bStorage = Phones.NewStorage();
-            int portA = FreePort(), portB = FreePort();
+            int portA = Phones.FreePort(), portB = Phones.FreePort();
             string bluetooth = Path.Combine(storage, "bluetooth.txt");
             File.WriteAllText(bluetooth, "AA:07:00:00:00:0A " + portA + " PhoneA7\nBB:07:00:00:00:0B " + portB + " PhoneB7\n");
             File.WriteAllText(Path.Combine(bStorage, "bluetooth.txt"), "BB:07:00:00:00:0B " + portB + " PhoneB7\nAA:07:00:00:00:0A " + portA + " PhoneA7\n");
@@ -84,7 +82,7 @@ namespace AppTests
             }
             finally
             {
-                SetPaid(false);
+                Phones.SetPaid(false);
                 var devices = app.MainVM.DevicesVM;
                 foreach (var device in devices.AssociatedOutputDevices.Where(x => x.Name == "PhoneB7").ToList())
                     devices.RemoveAssociatedDeviceFromOutput(device);
@@ -155,7 +153,7 @@ namespace AppTests
                     b.Do("back");
                     ToMain();
 
-                    SetPaid(true);
+                    Phones.SetPaid(true);
                     SendTo("Bea10");
                     Until(b, "Al10 wants to send you a collection");
                     Assert.Contains("Accept the collection from Al10?", b.Do("notification 0"));
@@ -171,7 +169,7 @@ namespace AppTests
             }
             finally
             {
-                SetPaid(false);
+                Phones.SetPaid(false);
                 var devices = app.MainVM.DevicesVM;
                 foreach (var device in devices.AssociatedOutputDevices.Where(x => x.Name == "Bea10").ToList())
                 {
@@ -208,15 +206,6 @@ namespace AppTests
         private static string After(string printed, string line)
         {
             return printed.Substring(printed.LastIndexOf(line, StringComparison.Ordinal));
-        }
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         /// <summary>Pumps this process's phone until its screen shows the text; returns the screen.</summary>
@@ -269,16 +258,6 @@ namespace AppTests
             Device.LongTap("EditMyCollection");
             Device.Choose(0);
             ChooseItem(device);
-        }
-
-        /// <summary>Makes the phone of this process paid or unpaid, as the store answers at the app's start.</summary>
-        private static void SetPaid(bool paid)
-        {
-            if (paid)
-                InAppBillingStandIn.AddPurchaseForTest("premium99", ItemType.InAppPurchase);
-            else
-                InAppBillingStandIn.ClearPurchasesForTest();
-            ((WPCApp)Device.App).CheckPremiumPurchase().Wait();
         }
 
         /// <summary>Back on the main screen with no dialog open.</summary>
