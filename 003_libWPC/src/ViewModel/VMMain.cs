@@ -229,7 +229,7 @@ namespace libWPC.ViewModel
 
 			// Environment.
 			_env = new WPCEnv();
-			ConnectToDatabase(fileDatabase);    // It instantiates _vmDB (VMDatabase).
+			ConnectToDatabase(fileDatabase);    // It instantiates _vmDB (VMDatabase) and reads the settings.
 
 			// Devices.
 			_vmDevices = new VMManageDevices(_env);
@@ -248,9 +248,6 @@ namespace libWPC.ViewModel
 			// Play.
 			_vmPlay = new VMPlay();
 			_vmPlay.RetrievedCard += On_PlayVM_RetrievedCard;
-
-			// Settings.
-			_settings = _env.Database.Settings;
 		}
 
 		// DevicesVM events.
