@@ -133,12 +133,11 @@ namespace AppTests
             finally
             {
                 Phones.SetPaid(false);
-                while (!(Device.CurrentActivity is FMain))
-                    Device.Back();
+                Phones.ToMain();
             }
         }
 
-        /// <summary>Tags bound to the NFC tag read while binding, rebound by long press and from the tag's view (fails now: FBindTag of Edit stops binding when the view one is destroyed), kept, unbound.</summary>
+        /// <summary>Tags bound to the NFC tag read while binding, rebound by long press and from the tag's view, kept, unbound.</summary>
         [Fact]
         public void A3_TagsAreBoundToTheTagReadWhileBindingReboundKeptAndUnbound()
         {

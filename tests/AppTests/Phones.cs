@@ -12,6 +12,7 @@ using Android.Driver;
 using Plugin.InAppBilling;
 using Plugin.InAppBilling.Abstractions;
 using SylaNia.AppLayer;
+using SylaNia.View;
 using Xunit;
 
 namespace AppTests
@@ -62,6 +63,20 @@ namespace AppTests
             else
                 InAppBillingStandIn.ClearPurchasesForTest();
             ((WPCApp)Device.App).CheckPremiumPurchase().GetAwaiter().GetResult();
+        }
+
+        /// <summary>Back on the main screen with no dialog open.</summary>
+        public static void ToMain()
+        {
+            for (int i = 0; i < 10 && !(Device.CurrentActivity is FMain && Device.OpenDialog == null); i++)
+            {
+                if (Device.OpenDialog != null && Device.Screen().Contains("Layout_Close"))
+                    Device.Tap("Layout_Close");
+                else if (Device.OpenDialog != null && Device.Screen().Contains("neutral \"OK\""))
+                    Device.Button("neutral");
+                else
+                    Device.Back();
+            }
         }
 
         /// <summary>The host example on the storage folder, given the actions and then quit; its whole output.</summary>
@@ -135,13 +150,14 @@ namespace AppTests
             return printed;
         }
 
-        /// <summary>Waits (letting the phone run) until the screen shows the text; returns what was printed meanwhile.</summary>
-        public string Until(string text, int timeoutMs = 20000)
+        /// <summary>Waits (letting the phone run, and doing the other work given meanwhile) until the screen shows the text; returns what was printed meanwhile.</summary>
+        public string Until(string text, int timeoutMs = 20000, Action meanwhile = null)
         {
             var printed = new StringBuilder();
             DateTime end = DateTime.UtcNow.AddMilliseconds(timeoutMs);
             do
             {
+                meanwhile?.Invoke();
                 printed.Append(Do("wait 100"));
                 if (printed.ToString().Contains(text))
                     return printed.ToString();

@@ -74,8 +74,7 @@ namespace AppTests
             }
             finally
             {
-                while (Device.OpenDialog != null || Device.CurrentActivity.GetType().Name != "FMain")
-                    Device.Back();
+                Phones.ToMain();
                 database.DelCard(card);
             }
         }

@@ -40,7 +40,7 @@ namespace AppTests
                     b.Do("menu SwitchConnectionsMnu");
                     Until(b, "PhoneA7 | Mobile Phone | blue | Connected");
                     Until("PhoneB7 | Mobile Phone | blue | Connected");
-                    ToMain();
+                    Phones.ToMain();
 
                     Device.Menu("menu_main_collections");
                     Device.LongTap("EditMyCollection");
@@ -89,7 +89,7 @@ namespace AppTests
                 app.SwitchOutputManager(false);
                 app.MainVM.DatabaseVM.DelCard(kiwi);
                 File.Delete(bluetooth);
-                ToMain();
+                Phones.ToMain();
             }
         }
 
@@ -142,7 +142,7 @@ namespace AppTests
                     b.Do("menu SwitchConnectionsMnu");
                     Until(b, "Al10 | Another Dorvator | blue | Connected");
                     Until("Bea10 | Another Dorvator | blue | Connected");
-                    ToMain();
+                    Phones.ToMain();
 
                     Device.Tap("main_start");
                     Device.Menu("menu_choosecard_list");
@@ -151,7 +151,7 @@ namespace AppTests
                     Device.TapRow("Cards", 0);
                     Assert.Contains("activity FPreviewCard \"" + card + "\"", After(Until(b, "activity FPreviewCard"), "activity FPreviewCard"));
                     b.Do("back");
-                    ToMain();
+                    Phones.ToMain();
 
                     Phones.SetPaid(true);
                     SendTo("Bea10");
@@ -184,7 +184,7 @@ namespace AppTests
                 if (!registered)
                     File.Delete(Path.Combine(storage, ".firebase-session"));
                 app.MainVM.DatabaseVM.DelCard(fig);
-                ToMain();
+                Phones.ToMain();
             }
         }
 
@@ -224,15 +224,7 @@ namespace AppTests
         /// <summary>Waits until the host phone shows the text, pumping this process's phone meanwhile; returns what the host printed.</summary>
         private static string Until(HostPhone phone, string text, int timeoutMs = 20000)
         {
-            DateTime end = DateTime.UtcNow.AddMilliseconds(timeoutMs);
-            int from = phone.Output.Length;
-            while (!phone.Output.Substring(from).Contains(text))
-            {
-                Assert.True(DateTime.UtcNow < end, "\"" + text + "\" did not show:\n" + phone.Output.Substring(from));
-                Device.Wait(50);
-                phone.Do("wait 50");
-            }
-            return phone.Output.Substring(from);
+            return phone.Until(text, timeoutMs, () => Device.Wait(50));
         }
 
         /// <summary>Chooses the item of the open dialog with this text.</summary>
@@ -258,20 +250,6 @@ namespace AppTests
             Device.LongTap("EditMyCollection");
             Device.Choose(0);
             ChooseItem(device);
-        }
-
-        /// <summary>Back on the main screen with no dialog open.</summary>
-        private static void ToMain()
-        {
-            for (int i = 0; i < 10 && !(Device.CurrentActivity is FMain && Device.OpenDialog == null); i++)
-            {
-                if (Device.OpenDialog != null && Device.Screen().Contains("Layout_Close"))
-                    Device.Tap("Layout_Close");
-                else if (Device.OpenDialog != null && Device.Screen().Contains("neutral \"OK\""))
-                    Device.Button("neutral");
-                else
-                    Device.Back();
-            }
         }
     }
 }
