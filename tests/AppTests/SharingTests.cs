@@ -12,9 +12,9 @@ namespace AppTests
 {
     public class SharingTests
     {
-        /// <summary>Phone A (this process) sends its collection over Bluetooth to phone B (a host), which accepts, then denies.</summary>
+        /// <summary>Phone A (this process) sends its collection over Bluetooth to phone B (a host), which denies from the main screen, then accepts from the collections screen.</summary>
         [Fact]
-        public void A7_ACollectionSentOverBluetoothIsAcceptedWithItsFilesAndADenyNamesTheReceiver()
+        public void A7_ACollectionSentOverBluetoothIsDeniedNamingTheReceiverThenAcceptedWithItsFiles()
         {
             string storage = Phones.InProcess();
             var app = (WPCApp)Device.App;
@@ -53,6 +53,15 @@ namespace AppTests
                     Device.Button("neutral");
                     Device.Back();
 
+                    Assert.Contains("activity FMain", b.Do("back"));
+                    SendTo("PhoneB7");
+                    Until(b, "PhoneA7 wants to send you a collection");
+                    Assert.Contains("Accept the collection from PhoneA7?", b.Do("notification 0"));
+                    b.Do("button negative");
+                    string denied = Line(Until("Transfer failed"), "Layout_FinalMessage");
+                    Device.Tap("Layout_Close");
+                    Assert.Equal("Layout_FinalMessage TextView \"Transfer failed: PhoneB7 denied the sharing\"", denied);
+
                     SendTo("PhoneB7");
                     Until(b, "PhoneA7 wants to send you a collection");
                     Assert.Contains("Accept the collection from PhoneA7?", b.Do("notification 0"));
@@ -65,19 +74,6 @@ namespace AppTests
                     Assert.Contains("A7 Kiwi", b.Do("tap FCollection_Cards"));
                     string received = Path.Combine(bStorage, "SylaNia", "Received", "PhoneA7");
                     Assert.Equal(picture, File.ReadAllBytes(Path.Combine(received, "a7-kiwi.jpg")));
-
-                    string back = string.Empty;
-                    for (int i = 0; i < 6 && !back.Contains("activity FMain"); i++)
-                        back = After(b.Do("back"), "> back");
-                    SendTo("PhoneB7");
-                    Until(b, "PhoneA7 wants to send you a collection");
-                    Assert.Contains("Accept the collection from PhoneA7?", b.Do("notification 0"));
-                    b.Do("button negative");
-                    string denied = Line(Until("Transfer failed"), "Layout_FinalMessage");
-                    Device.Tap("Layout_Close");
-                    b.Do("menu menu_main_connections");
-                    b.Do("menu SwitchConnectionsMnu");
-                    Assert.Equal("Layout_FinalMessage TextView \"Transfer failed: PhoneB7 denied the sharing\"", denied);
                 }
             }
             finally

@@ -48,6 +48,14 @@ namespace LibTests
 
             Assert.Equal(second, Assert.Single(db.ReceivedCollections));
             Assert.Equal(new[] { "Apple", "Ball" }, db.Cards.Where(x => !x.Collection?.IsEditable ?? false).Select(x => x.Name));
+
+            // Another user accepts the same sender's collection: the first user keeps their copy.
+            var first = db.CurrentUser;
+            db.CurrentUser = db.AddUser("Second", DateTime.Now, "", "", "");
+            db.DelReceivedCollection("Friend");
+            Assert.NotNull(db.ImportSerializedCollection("Friend", "/received", db.SerializeOwnCollection()));
+            db.CurrentUser = first;
+            Assert.Equal(second, Assert.Single(db.ReceivedCollections));
             Assert.Equal(new[] { "Apple", "Ball" }, Phone.Open().DatabaseVM.ReceivedCollections.Single().Cards.Select(x => x.Name));
         }
     }

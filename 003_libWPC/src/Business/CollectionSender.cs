@@ -124,7 +124,9 @@ namespace libWPC.Business
                         continue;
                     }
 
-                    _buffer += _targetDevice.Read();
+                    // The receiver's reader polls while the emulator is paused: its polls are no
+                    // part of the answers and are dropped wherever they fall.
+                    _buffer = (_buffer + _targetDevice.Read()).Replace(WandEmulator.PingPattern, string.Empty);
                 }
                 catch (Exception ex)
                 {
@@ -187,15 +189,13 @@ namespace libWPC.Business
                             continue;
                     }
                 }
-                // After a deny or a termination the receiver's reader polls again at once, so
-                // a poll may follow these answers in the same read.
-                else if (_buffer.StartsWith("NO"))
+                else if (_buffer.Equals("NO"))
                 {
                     // Denied
                     _buffer = string.Empty;
                     Terminate(string.Format(libWPCStrings.General.SharingDenied, ViewModel.VMMain.Instance.DevicesVM.GetDevice(_targetDevice.DeviceAddress).Name));
                 }
-                else if (_buffer.StartsWith("Terminated"))
+                else if (_buffer.Equals("Terminated"))
                 {
                     // Cancelled
                     _buffer = string.Empty;

@@ -292,9 +292,9 @@ namespace libWPC.ViewModel {
 
 		/* Operações sobre Collections */
 		public VMCollection ImportSerializedCollection(string owner, string receivingPath, string xmlDatabase) {
-			// Searches every user's collections, not just the current user's, and takes the first
-			// collection with this owner.
-			var alreadyImportedCollection = Collections.FirstOrDefault(x => x.Owner.Equals(owner));
+			// The database imports into the current user's collections, so only the current user's
+			// copy from this owner is replaced.
+			var alreadyImportedCollection = CurrentUserCollections.FirstOrDefault(x => x.Owner.Equals(owner));
 
 			// The import runs before the old copy is dropped, so a failed import (null) keeps the
 			// previous collection in place.
@@ -387,10 +387,10 @@ namespace libWPC.ViewModel {
 		}
 
 		/// <summary>
-		/// Does nothing when no collection has this owner. Matches across all users.
+		/// Does nothing when no collection of the current user has this owner.
 		/// </summary>
 		public void DelReceivedCollection(string owner) {
-			var vmCollection = _collections.FirstOrDefault(x => x.Owner.Equals(owner));
+			var vmCollection = CurrentUserCollections.FirstOrDefault(x => x.Owner.Equals(owner));
 			if(vmCollection != null) DelCollection(vmCollection);
 		}
 

@@ -430,9 +430,7 @@ namespace SylaNia.AppLayer
             bundleNotification.PutString ("senderDevice", inputDevice.Address);
             intentNotification.PutExtras (bundleNotification);
             intentNotification.SetFlags (ActivityFlags.ReorderToFront);
-            // Request code 0 with flags 0: a pending intent already matching this one is reused
-            // with its earlier extras.
-            PendingIntent pendingIntentNotification = PendingIntent.GetActivity (this.ApplicationContext, 0, intentNotification, (PendingIntentFlags) 0);
+            PendingIntent pendingIntentNotification = PendingIntent.GetActivity (this.ApplicationContext, 0, intentNotification, PendingIntentFlags.UpdateCurrent);
             notificationBuilder.SetContentIntent (pendingIntentNotification);
 
             // Build and show notification.

@@ -52,7 +52,19 @@ namespace SylaNia.View
 
 			_bindings.Add(new AndroidBinding(this, _vmMain.DatabaseVM, "ReceivedCollections", string.Empty, _collections, "Adapter"));
 
-			var extras = Intent.Extras;
+			AskReceivingCollection(Intent);
+		}
+
+		protected override void OnNewIntent(Intent intent)
+		{
+			base.OnNewIntent(intent);
+			// A request opened while this screen is in the back stack arrives here.
+			AskReceivingCollection(intent);
+		}
+
+		private void AskReceivingCollection(Intent intent)
+		{
+			var extras = intent.Extras;
 			var senderDevice = extras?.GetString("senderDevice");
 			// The prompt only appears when the sender is an associated input device that is still
 			// connected; otherwise the request is silently dropped.
