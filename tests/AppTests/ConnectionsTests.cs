@@ -48,6 +48,20 @@ namespace AppTests
                     wand.Start();
                     Assert.Contains("row 0: Wand | Wand | blue | Connected", phone.Until("Device events: 2 new device events", 40000));
 
+                    // A history notification opened while History is open shows its own filter and resets its counter.
+                    phone.Do("nfc 0A0B0C");
+                    phone.Do("back");
+                    Assert.Contains("EventType Button \"Cards\"", phone.Do("notification 1"));
+                    wand.Stop();
+                    phone.Until("Device events: 3 new device events", 40000);
+                    string devices = phone.Do("notification 2");
+                    Assert.Contains("EventType Button \"Devices\"", devices);
+                    Assert.DoesNotContain("| NFC", devices);
+                    Assert.Contains("row 0: Wand | Unknown | red | Disconnected", phone.Do("back"));
+                    wand = new ReaderStandIn(wand.Port, false);
+                    wand.Start();
+                    Assert.Contains("row 0: Wand | Wand | blue | Connected", phone.Until("notification #2 Wand: New Input Device Found (1)", 40000));
+
                     phone.Do("menu home");
                     phone.Do("menu menu_main_collections");
                     phone.Do("tap EditMyCollection");

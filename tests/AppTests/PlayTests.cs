@@ -1,5 +1,7 @@
+using System.IO;
 using System.Linq;
 using Android.Driver;
+using libWPC.Data;
 using SylaNia.AppLayer;
 using Xunit;
 
@@ -71,6 +73,57 @@ namespace AppTests
                 Assert.Contains("This function needs the premium version.", screen);
                 Assert.DoesNotContain("FPreviewCard", screen);
                 Assert.Equal(records, database.CurrentUserHistory.Count());
+            }
+            finally
+            {
+                Phones.ToMain();
+                database.DelCard(card);
+            }
+        }
+
+        /// <summary>A card list left in the back stack shows, under its name, the category chosen later, and a tap plays the tapped card.</summary>
+        [Fact]
+        public void A2_ACardListBroughtBackShowsAndPlaysTheCategoryChosenLater()
+        {
+            using (var phone = new HostPhone(Phones.NewStorage()))
+            {
+                phone.Do("tap main_start");
+                phone.Do("menu menu_choosecard_list");
+                Assert.Contains("activity FChooseCardList \"Basic\"", phone.Do("tap Categories 0"));
+                phone.Do("long Cards 1");
+                phone.Do("choose 0");
+                phone.Do("menu home");
+                phone.Do("swipe chooseCategory_pager 2");
+                phone.Do("tap FrChooseCategory_CategoryImage");
+                string list = phone.Do("menu menu_choosecard_list");
+                Assert.Contains("activity FChooseCardList \"Tutorial\"", list);
+                Assert.Contains("row 1: Tutorial 1 |", list);
+                Assert.DoesNotContain("Basic 2", list);
+                Assert.Contains("activity FPreviewCard \"Tutorial 1\"", phone.Do("tap Cards 1"));
+            }
+        }
+
+        /// <summary>A card's media plays at its rate: rate 2 from the first show on plays at the 1st, 3rd and 5th show.</summary>
+        [Fact]
+        public void A2_ACardsMediaPlaysAtItsRate()
+        {
+            string storage = Phones.InProcess();
+            var database = ((WPCApp)Device.App).MainVM.DatabaseVM;
+            string song = Path.Combine(storage, "t13-drum.mp3");
+            File.WriteAllText(song, "boom");
+            var card = database.AddCard("T13 Drum", "Boom", "", "file://" + song, 2, 0, -1, false);
+            database.BindTagToCard("0D13", DbTag.SourceType.All, card.Data, false);
+            try
+            {
+                Device.Screen();
+                bool[] played = Enumerable.Range(0, 5).Select(x =>
+                {
+                    Device.Nfc(new byte[] { 0x13, 0x0D });
+                    string screen = Device.Screen();
+                    Assert.Contains("activity FPreviewCard \"T13 Drum\"", screen);
+                    return screen.Contains("external: Intent { act=android.intent.action.VIEW dat=file://" + song);
+                }).ToArray();
+                Assert.Equal(new[] { true, false, true, false, true }, played);
             }
             finally
             {

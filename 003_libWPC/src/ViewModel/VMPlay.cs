@@ -175,8 +175,8 @@ namespace libWPC.ViewModel
 
 		public void ChooseCategory(int categoryIndex)
 		{
-			// Sets the field directly, so no property-change notification is raised.
-			_selectedCategoryIndex = categoryIndex;
+			SelectedCategoryIndex = categoryIndex;
+			RaisePropertyChanged(nameof(SelectableCards));
 		}
 		public void ChooseCard(VMCard card)
 		{

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
@@ -442,7 +443,8 @@ namespace SylaNia.AppLayer
 
         private void ShowCard(DbCard dbCard, bool previewCard, bool playMedia)
         {
-            VMCard vmCard = new VMCard (dbCard);
+            // The database's own view of the card, so that counting its shows is saved.
+            VMCard vmCard = _vmMain.DatabaseVM.Cards.First (x => x.Data.Equals (dbCard));
 
             // Show card.
             if (previewCard)
@@ -462,8 +464,10 @@ namespace SylaNia.AppLayer
                 StartActivity (intent);
             }
 
-            // Play media.
-            if (playMedia && vmCard.HasMediaToBePlayed())
+            // Play media. Each show is counted after its media is decided, for the media rate.
+            bool mediaToBePlayed = playMedia && vmCard.HasMediaToBePlayed();
+            vmCard.Repetition++;
+            if (mediaToBePlayed)
             {
                 Intent activityIntent = new Intent (Intent.ActionView);
                 Android.Net.Uri activityUri = Android.Net.Uri.Parse (vmCard.Media);

@@ -30,7 +30,7 @@ namespace SylaNia.View
 			SupportActionBar.SetDisplayHomeAsUpEnabled(true);
 			SetContentView(Resource.Layout.VChooseCardList);
 			// Assumes a category was selected before this activity was opened.
-			Title = _vmMain.PlayVM.SelectedCategory.Name;
+			_bindings.Add(new AndroidBinding(this, _vmMain.PlayVM, "SelectedCategory", "Name", this, "Title"));
 
 			_cards = FindViewById<ListView>(Resource.Id.Cards);
 

@@ -92,9 +92,13 @@ namespace SylaNia.View
 		protected override void OnNewIntent(Intent intent)
 		{
 			base.OnNewIntent(intent);
-			// Only notifications are cleared; _selectedEventType stays as it was and the new
-			// intent's filter is ignored.
+			// A tapped notification shows its own filter up to now, as when the screen starts.
+			_selectedEventType = intent.GetIntExtra("EventFilter", _selectedEventType);
 			ResetNotifications();
+			_eventType.Text = Resources.GetStringArray(Resource.Array.history_events_filters)[_selectedEventType];
+			_selectToDate.Text = DateTime.Now.ToString();
+			_selectToBookmark.Text = WPCStrings.General.NoBookmark;
+			_filter.CallOnClick();
 		}
 
 		public override bool OnOptionsItemSelected(IMenuItem item)
