@@ -137,7 +137,7 @@ namespace AppTests
             }
         }
 
-        /// <summary>Tags bound to the NFC tag read while binding, rebound by long press and from the tag's view, kept, unbound.</summary>
+        /// <summary>Tags bound to the NFC tag read while binding, rebound by long press and from the tag's view (to another source too), kept, unbound.</summary>
         [Fact]
         public void A3_TagsAreBoundToTheTagReadWhileBindingReboundKeptAndUnbound()
         {
@@ -164,12 +164,24 @@ namespace AppTests
                 phone.Do("menu menu_Edit");
                 Assert.Contains("text_TagCode TextView \"CCBBAA99\"", phone.Do("nfc 99AABBCC"));
                 Assert.Contains("row 0: CCBBAA99 | Basic 1 | Internal", phone.Do("tap button_Bind"));
+
+                phone.Do("tap FrConfigureTags_Tags 0");
+                phone.Do("menu menu_Edit");
+                phone.Do("select list_Cards 3");
+                phone.Do("select list_TagSources 0");
+                string otherSource = phone.Do("tap button_Bind");
+                Assert.Contains("row 0: CCBBAA99 | Basic 4 | All", otherSource);
+                Assert.DoesNotContain("row 1:", otherSource);
+                phone.Do("back");
+                phone.Do("back");
+                phone.Do("back");
+                Assert.Contains("activity FPreviewCard \"Basic 4\"", phone.Do("nfc 99AABBCC"));
             }
             using (var phone = new HostPhone(storage))
             {
                 phone.Do("menu menu_main_collections");
                 phone.Do("tap EditMyCollection");
-                Assert.Contains("row 0: CCBBAA99 | Basic 1 | Internal", phone.Do("tap FCollection_Tags"));
+                Assert.Contains("row 0: CCBBAA99 | Basic 4 | All", phone.Do("tap FCollection_Tags"));
                 phone.Do("long FrConfigureTags_Tags 0");
                 Assert.DoesNotContain("row 0:", phone.Do("choose 1"));
             }

@@ -94,5 +94,37 @@ namespace AppTests
                 wand.Stop();
             }
         }
+
+        /// <summary>A wand added while the input side is on is started as if it had been there at switch-on.</summary>
+        [Fact]
+        public void A6_AWandAddedWhileTheInputIsOnIsConnected()
+        {
+            string storage = Phones.NewStorage();
+            var wand1 = new ReaderStandIn(Phones.FreePort(), false);
+            var wand2 = new ReaderStandIn(Phones.FreePort(), false);
+            wand1.Start();
+            wand2.Start();
+            File.WriteAllText(Path.Combine(storage, "bluetooth.txt"), "AA:00:00:00:00:09 " + Phones.FreePort() + " Phone\n"
+                + "AA:00:00:00:00:01 " + wand1.Port + " Wand1\nAA:00:00:00:00:02 " + wand2.Port + " Wand2\n");
+            try
+            {
+                using (var phone = new HostPhone(storage))
+                {
+                    phone.Do("menu menu_main_connections");
+                    string bonded = phone.Do("menu AddMnu");
+                    phone.Do("choose " + RowOf(bonded, "\"Wand1\""));
+                    phone.Do("menu SwitchConnectionsMnu");
+                    phone.Until("Wand1 | Wand | blue | Connected");
+                    phone.Do("menu AddMnu");
+                    phone.Do("choose " + RowOf(bonded, "\"Wand2\""));
+                    phone.Until("Wand2 | Wand | blue | Connected");
+                }
+            }
+            finally
+            {
+                wand1.Stop();
+                wand2.Stop();
+            }
+        }
     }
 }

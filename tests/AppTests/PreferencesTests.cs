@@ -5,6 +5,20 @@ namespace AppTests
 {
     public class PreferencesTests
     {
+        /// <summary>After a language change the messages are spoken in the new language.</summary>
+        [Fact]
+        public void A8_AfterALanguageChangeMessagesAreSpokenInTheNewLanguage()
+        {
+            using (var phone = new HostPhone(Phones.NewStorage()))
+            {
+                Assert.Matches(@"spoken: .* \[en\]\n", phone.Do("nfc 0102"));
+                phone.Do("back");
+                phone.Do("menu menu_main_preferences");
+                phone.Do("pref Language it");
+                Assert.Matches(@"spoken: .* \[it\]\n", phone.Do("nfc 0102"));
+            }
+        }
+
         /// <summary>Settings take effect and last after a restart; Uncategorized and the unknown card edited; a backup restored as after a start.</summary>
         [Fact]
         public void A8_SettingsLastAndABackedUpDatabaseIsRestored()

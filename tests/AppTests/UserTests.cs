@@ -4,7 +4,7 @@ namespace AppTests
 {
     public class UserTests
     {
-        /// <summary>Users: new, view, edit, use, choose, delete the current one (lasting), never the last.</summary>
+        /// <summary>Users: new, view, edit, use, choose, rename the current one, delete it (lasting), never the last.</summary>
         [Fact]
         public void A4_UsersAreAddedEditedUsedAndDeletedButNeverTheLast()
         {
@@ -31,11 +31,17 @@ namespace AppTests
                 Assert.Contains("main_user TextView \"Default user\"", phone.Do("choose 0"));
                 phone.Do("tap main_user_choose");
                 Assert.Contains("main_user TextView \"Anna2\"", phone.Do("choose 1"));
+                phone.Do("menu menu_main_users");
+                phone.Do("long list_Users 1");
+                phone.Do("choose 0");
+                phone.Do("type Name Anna3");
+                phone.Do("tap Save");
+                Assert.Contains("main_user TextView \"Anna3\"", phone.Do("back"));
 
                 phone.Do("menu menu_main_users");
                 phone.Do("long list_Users 1");
                 string deleted = phone.Do("choose 1");
-                Assert.DoesNotContain("Anna2", deleted);
+                Assert.DoesNotContain("Anna3", deleted);
                 Assert.DoesNotContain("error:", deleted);
                 Assert.Contains("main_user TextView \"Default user\"", phone.Do("back"));
 
@@ -48,7 +54,7 @@ namespace AppTests
 
             string restarted = Phones.Host(storage, "tap main_user_choose");
             Assert.Contains("0 \"Default user\"", restarted);
-            Assert.DoesNotContain("Anna2", restarted);
+            Assert.DoesNotContain("Anna3", restarted);
         }
     }
 }

@@ -142,14 +142,14 @@ namespace libWPC.ViewModel
 		{ return _env.IsBinding = false; }
 		
 		/// <summary>
-		/// newTag false means re-binding the selected tag: if the detected code differs, the old
-		/// code is unbound first so the card does not keep two tags. SelectedTag and BindingCard
-		/// must be set.
+		/// newTag false means re-binding the selected tag: if the detected code or the source
+		/// differs, the old tag is unbound first so the card does not keep two tags. SelectedTag
+		/// and BindingCard must be set.
 		/// </summary>
 		public bool AssignBindingTag(bool newTag)
 		{
-			// If the tag has been changed, unbind the last one
-			if(!newTag && SelectedTag.Code != _bindingTag)
+			// If the tag (its code and source) has been changed, unbind the last one
+			if(!newTag && (SelectedTag.Code != _bindingTag || SelectedTag.Source != BindingTagSource))
 			{ VMMain.Instance.DatabaseVM.UnbindTag(SelectedTag); }
 			
 			// Assign the binding tag to the selected card

@@ -130,6 +130,9 @@ namespace SylaNia.AppLayer
             // NFC intent is obtained here.
             if (intent == null || intent.Action == null)
             {
+                // A start with no action (as after a language change, while the app keeps the
+                // service bound) sets the speech language again.
+                SetSpeechLanguage ();
                 // Sticky: the system may restart the service with a null intent, which is ignored
                 // here.
                 return StartCommandResult.Sticky;
@@ -228,16 +231,22 @@ namespace SylaNia.AppLayer
             // Indicate status to GUI.
             if (status == OperationResult.Success)
             {
-                LanguageAvailableResult result = _tts.SetLanguage (new Locale (_vmMain.Settings_Language));
-
-                if ((result == LanguageAvailableResult.MissingData) | (result == LanguageAvailableResult.NotSupported))
-                {
-                    _tts.SetLanguage (Locale.Default);
-                }
+                SetSpeechLanguage ();
             }
             else
             {
                 Toast.MakeText (this, WPCStrings.General.TTSInitFailed, ToastLength.Short).Show ();
+            }
+        }
+
+
+        private void SetSpeechLanguage ()
+        {
+            LanguageAvailableResult result = _tts.SetLanguage (new Locale (_vmMain.Settings_Language));
+
+            if ((result == LanguageAvailableResult.MissingData) | (result == LanguageAvailableResult.NotSupported))
+            {
+                _tts.SetLanguage (Locale.Default);
             }
         }
 

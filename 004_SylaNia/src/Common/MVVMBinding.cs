@@ -9,6 +9,8 @@ namespace Common
     {
         protected BindingSource _source;
         protected BindingTarget _target;
+        // The child object listened to for the sub-property; it follows the base value.
+        private INotifyPropertyChanged _subViewModel;
 
         public MVVMBinding(INotifyPropertyChanged source, string sourcePropertyBase, string sourcePropertySub, Object target, string targetProperty, string targetUpdated = null)
         {
@@ -17,14 +19,7 @@ namespace Common
             
             // Subscribe to ViewModel.PropertyChanged events
             _source.Source.PropertyChanged += On_ViewModel_PropertyChanged;
-            
-            // Only when a sub-property is named does the child object get a listener; it is the
-            // child instance read now, so a later replacement of the base value keeps this
-            // subscription on the old child.
-            if (!_source.PropertySub.Equals(string.Empty) && _source.PropertyBaseValue is INotifyPropertyChanged)
-            {
-                (_source.PropertyBaseValue as INotifyPropertyChanged).PropertyChanged += On_SubViewModel_PropertyChanged;
-            }
+            SubscribeSubViewModel();
 
             if (_target.TargetUpdatedEvent != null)
             {
@@ -42,12 +37,30 @@ namespace Common
 
         protected abstract void UpdateView();
 
+        private void SubscribeSubViewModel()
+        {
+            if (_subViewModel != null)
+            {
+                _subViewModel.PropertyChanged -= On_SubViewModel_PropertyChanged;
+                _subViewModel = null;
+            }
+
+            // Only when a sub-property is named does the child object get a listener: the child
+            // instance that the base property holds now.
+            if (!_source.PropertySub.Equals(string.Empty) && _source.PropertyBaseValue is INotifyPropertyChanged)
+            {
+                _subViewModel = _source.PropertyBaseValue as INotifyPropertyChanged;
+                _subViewModel.PropertyChanged += On_SubViewModel_PropertyChanged;
+            }
+        }
+
         private void On_ViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             // An empty property name means all properties changed, so the view refreshes for it as
             // well as for the bound base property.
             if (e.PropertyName.Equals(_source.PropertyBaseInfo.Name) || e.PropertyName.Equals(String.Empty))
             {
+                SubscribeSubViewModel();
                 UpdateView();
             }
         }
@@ -185,9 +198,9 @@ namespace Common
             // Unsubscribe from ViewModel.PropertyChanged events
             _source.Source.PropertyChanged -= On_ViewModel_PropertyChanged;
 
-            if (!_source.PropertySub.Equals(string.Empty) && _source.PropertyBaseValue is INotifyPropertyChanged)
+            if (_subViewModel != null)
             {
-                (_source.PropertyBaseValue as INotifyPropertyChanged).PropertyChanged -= On_SubViewModel_PropertyChanged;
+                _subViewModel.PropertyChanged -= On_SubViewModel_PropertyChanged;
             }
 
             if (_target.TargetUpdatedEvent != null)

@@ -1,5 +1,6 @@
 // Stand-in for Android.Speech.Tts (Mono.Android): the engine initialises at the next pump
-// (OnInit(Success)) and records what it is asked to say (Android.Driver.Device.Spoken).
+// (OnInit(Success)) and records what it is asked to say, with the language it is spoken in
+// (Android.Driver.Device.Spoken: "text [language]").
 using System.Collections.Generic;
 using Android.Content;
 using Android.Driver;
@@ -45,13 +46,12 @@ namespace Android.Speech.Tts
 
         public OperationResult Speak(Java.Lang.ICharSequence text, QueueMode queueMode, Bundle @params, string utteranceId)
         {
-            Phone.Record(Phone.Spoken, text?.ToString());
-            return OperationResult.Success;
+            return Speak(text?.ToString(), queueMode, null);
         }
 
         public OperationResult Speak(string text, QueueMode queueMode, IDictionary<string, string> @params)
         {
-            Phone.Record(Phone.Spoken, text);
+            Phone.Record(Phone.Spoken, text + " [" + (Language ?? Java.Util.Locale.Default) + "]");
             return OperationResult.Success;
         }
 

@@ -489,7 +489,9 @@ namespace libInterfaces.ViewModel
         // Añade un nuevo dispositivo a la base de datos.
         private VMDevice AssociateDevice(string address, string name, DbDevice.DeviceType type, bool isInput, bool isOutput)
         {
-            DbDevice device = _env.Database.AddDevice(address, name, type, isInput, isOutput);
+            // Stored with no association first: ChangeDeviceAssociations then sets it, passing it to
+            // a running manager as for a known device, and notifies the changes.
+            DbDevice device = _env.Database.AddDevice(address, name, type, false, false);
 
             // A null result from the database means nothing was stored. In that case _devices and
             // the notifications are left untouched and null is returned.
@@ -499,8 +501,7 @@ namespace libInterfaces.ViewModel
 
                 _devices.Add(vmDevice);
 
-                NotifyInputDevicesChanges(); // Cuando se asocia un dispositivo nuevo, los datos de los dispositivos de entrada asociados también cambian.
-                NotifyOutputDevicesChanges(); // Cuando se asocia un dispositivo nuevo, los datos de los dispositivos de salida asociados también cambian.
+                ChangeDeviceAssociations(vmDevice, isInput, isOutput);
 
                 return vmDevice;
             }
