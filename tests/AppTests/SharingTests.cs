@@ -54,24 +54,14 @@ namespace AppTests
                     Device.Back();
 
                     Assert.Contains("activity FMain", b.Do("back"));
-                    SendTo("PhoneB7");
-                    Until(b, "PhoneA7 wants to send you a collection");
-                    Assert.Contains("Accept the collection from PhoneA7?", b.Do("notification 0"));
+                    Request(b, "PhoneB7", "PhoneA7");
                     b.Do("button negative");
                     string denied = Line(Until("Transfer failed"), "Layout_FinalMessage");
                     Device.Tap("Layout_Close");
                     Assert.Equal("Layout_FinalMessage TextView \"Transfer failed: PhoneB7 denied the sharing\"", denied);
 
-                    SendTo("PhoneB7");
-                    Until(b, "PhoneA7 wants to send you a collection");
-                    Assert.Contains("Accept the collection from PhoneA7?", b.Do("notification 0"));
-                    b.Do("button positive");
-                    Until(b, "Transfer completed", 30000);
-                    Until("Transfer completed");
-                    Device.Tap("Layout_Close");
-                    Assert.Contains("row 0: PhoneA7", b.Do("tap Layout_Close"));
-                    b.Do("tap Collections 0");
-                    Assert.Contains("A7 Kiwi", b.Do("tap FCollection_Cards"));
+                    Request(b, "PhoneB7", "PhoneA7");
+                    AcceptAndOpen(b, "PhoneA7", "A7 Kiwi");
                     string received = Path.Combine(bStorage, "SylaNia", "Received", "PhoneA7");
                     Assert.Equal(picture, File.ReadAllBytes(Path.Combine(received, "a7-kiwi.jpg")));
                 }
@@ -150,16 +140,8 @@ namespace AppTests
                     Phones.ToMain();
 
                     Phones.SetPaid(true);
-                    SendTo("Bea10");
-                    Until(b, "Al10 wants to send you a collection");
-                    Assert.Contains("Accept the collection from Al10?", b.Do("notification 0"));
-                    b.Do("button positive");
-                    Until(b, "Transfer completed", 30000);
-                    Until("Transfer completed");
-                    Device.Tap("Layout_Close");
-                    Assert.Contains("row 0: Al10", b.Do("tap Layout_Close"));
-                    b.Do("tap Collections 0");
-                    Assert.Contains("A10 Fig", b.Do("tap FCollection_Cards"));
+                    Request(b, "Bea10", "Al10");
+                    AcceptAndOpen(b, "Al10", "A10 Fig");
                     Assert.Equal(picture, File.ReadAllBytes(Path.Combine(b.Storage, "SylaNia", "Received", "Al10", "a10-fig.jpg")));
                 }
             }
@@ -236,6 +218,26 @@ namespace AppTests
             if (Device.Screen().Contains("SwitchConnectionsMnu \"On/Off\" [PowerConnectionOff]"))
                 Device.Menu("SwitchConnectionsMnu");
             Until("SwitchConnectionsMnu \"On/Off\" [PowerConnectionOn]");
+        }
+
+        /// <summary>Sends the own collection to the output device; the host phone opens the request from its notification.</summary>
+        private static void Request(HostPhone phone, string device, string sender)
+        {
+            SendTo(device);
+            Until(phone, sender + " wants to send you a collection");
+            Assert.Contains("Accept the collection from " + sender + "?", phone.Do("notification 0"));
+        }
+
+        /// <summary>The host phone accepts the open request; once both ends complete, it opens the received collection's cards.</summary>
+        private static void AcceptAndOpen(HostPhone phone, string sender, string card)
+        {
+            phone.Do("button positive");
+            Until(phone, "Transfer completed", 30000);
+            Until("Transfer completed");
+            Device.Tap("Layout_Close");
+            Assert.Contains("row 0: " + sender, phone.Do("tap Layout_Close"));
+            phone.Do("tap Collections 0");
+            Assert.Contains(card, phone.Do("tap FCollection_Cards"));
         }
 
         /// <summary>Sends the own collection from the collections screen to the named output device.</summary>
