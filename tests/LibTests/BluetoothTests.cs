@@ -150,6 +150,19 @@ namespace LibTests
                     stream.Write(Encoding.UTF8.GetBytes("$:0\r\n"));
 
                     Phone.WaitFor(() => got("E200000000000007") && got("DATA\nCARD\nBasic 2/DATA") && got("$:0\r\n"));
+
+                    // A deny read with the friend's polls before and after it ends the sending, and the poll after it is answered.
+                    Func<int> answers = () => { lock (received) return received.ToString().Split("$:0\r\n").Length - 1; };
+                    int answered = answers();
+                    string reason = null;
+                    var sender = new CollectionSender(FriendAddress);
+                    sender.Terminated += (s, ok, why) => reason = why;
+                    sender.Start("COLLECTION\n");
+                    Phone.WaitFor(() => got("DATA\nCOLLECTION\n/DATA"));
+                    stream.Write(Encoding.UTF8.GetBytes("$:0\r\nNO$:0\r\n"));
+                    Phone.WaitFor(() => reason != null);
+                    Assert.Equal("Friend denied the sharing", reason);
+                    Phone.WaitFor(() => answers() == answered + 1);
                 }
                 finally
                 {

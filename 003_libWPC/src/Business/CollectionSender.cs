@@ -112,6 +112,9 @@ namespace libWPC.Business
         /// </summary>
         private void ListeningThread()
         {
+            // The last text read
+            string read = string.Empty;
+
             while (!_toTerminate &&
                 WPCEnv.Instance.OutputManager.IsDeviceConnected(_targetDevice.DeviceAddress))
             {
@@ -126,7 +129,8 @@ namespace libWPC.Business
 
                     // The receiver's reader polls while the emulator is paused: its polls are no
                     // part of the answers and are dropped wherever they fall.
-                    _buffer = (_buffer + _targetDevice.Read()).Replace(WandEmulator.PingPattern, string.Empty);
+                    read = _targetDevice.Read();
+                    _buffer = (_buffer + read).Replace(WandEmulator.PingPattern, string.Empty);
                 }
                 catch (Exception ex)
                 {
@@ -202,6 +206,11 @@ namespace libWPC.Business
                     Terminate(string.Empty);
                 }
             }
+
+            // After a deny or a termination the receiver's reader polls again at once. A poll read
+            // after that answer never reaches the emulator, so it is answered here.
+            if (read != null && read.Length > WandEmulator.PingPattern.Length && read.EndsWith(WandEmulator.PingPattern))
+                _targetDevice.Write(WandEmulator.PingPattern);
 
             // Return to read state
             _targetDevice.Start();
