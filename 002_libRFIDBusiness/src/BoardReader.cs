@@ -35,7 +35,7 @@ namespace libRFID.Business
         /// <summary>
         /// The inventory reply pattern for a board.
         /// </summary>
-        private const string _tagInventoryLine = ".:180000[0-9A-F]{2}E[a-zA-z0-9]{15}\r\n";
+        private const string _tagInventoryLine = ".:180000[0-9A-F]{2}E[a-zA-Z0-9]{15}\r\n";
 
         /// <summary>
         /// The pattern of the last inventory reply for a board.
@@ -50,7 +50,7 @@ namespace libRFID.Business
         /// <summary>
         /// The pattern of inventory reply for a board.
         /// </summary>
-        private const string _tagInventoryPattern = "(.:180000[0-9A-F]{2}E[a-zA-z0-9]{15}\r\n)*.:0800[0-9A-F]{2}[0-9A-F]{2}\r\n";
+        private const string _tagInventoryPattern = "(.:180000[0-9A-F]{2}E[a-zA-Z0-9]{15}\r\n)*.:0800[0-9A-F]{2}[0-9A-F]{2}\r\n";
         
         #endregion
 
@@ -146,7 +146,7 @@ namespace libRFID.Business
                 }
             }
 
-            bool isUnequal = !_currentTagsSet.SequenceEqual(_lastTagsSet);
+            bool isUnequal = !_currentTagsSet.SetEquals(_lastTagsSet);
             // A copy, because the current set is cleared at the start of the next read.
             _lastTagsSet = new HashSet<string>(_currentTagsSet);
             return isUnequal;

@@ -28,11 +28,11 @@ namespace libRFID.Business
 
         public override int NumConnectedDevices
         {
-            get { return _readingDevices.Count; }
+            get { lock (_readingDevices) return _readingDevices.Count; }
         }
         public override int NumScoutedDevices
         {
-            get { return _scoutingThreads.Count; }
+            get { lock (_scoutingThreads) return _scoutingThreads.Count; }
         }
 
         /// <summary>
@@ -66,9 +66,11 @@ namespace libRFID.Business
 
                 // Only readers still in the list are rescouted; readers removed by UpdateInternal
                 // or SwitchOff are dropped before Terminate, so they are not retried.
-                if (_readingDevices.Contains(tagReader))
+                bool reading;
+                lock (_readingDevices)
+                    reading = _readingDevices.Remove(tagReader);
+                if (reading)
                 {
-                    _readingDevices.Remove(tagReader);
                     // Scouting starts before LostDevice is raised, so handlers already see the
                     // address as scouted.
                     StartScoutingDevice(tagReader.DeviceAddress);
@@ -79,16 +81,19 @@ namespace libRFID.Business
 
         public override bool IsDeviceConnected(string deviceAddress)
         {
-            return _readingDevices.Where(x => x.DeviceAddress == deviceAddress).Count() > 0;
+            lock (_readingDevices)
+                return _readingDevices.Where(x => x.DeviceAddress == deviceAddress).Count() > 0;
         }
         public override bool IsDeviceScouted(string deviceAddress)
         {
-            return _scoutingThreads.Keys.Where(x => x == deviceAddress).Count() > 0;
+            lock (_scoutingThreads)
+                return _scoutingThreads.Keys.Where(x => x == deviceAddress).Count() > 0;
         }
 
         public TagReader GetTagReader(string deviceAddress)
         {
-            return _readingDevices.Where(x => x.DeviceAddress == deviceAddress).FirstOrDefault();
+            lock (_readingDevices)
+                return _readingDevices.Where(x => x.DeviceAddress == deviceAddress).FirstOrDefault();
         }
 
         public TagReader.TagReaderType GetTagReaderType(string deviceAddress)
@@ -125,7 +130,8 @@ namespace libRFID.Business
 
                     // Start reading thread
                     tagReader.Start();
-                    _readingDevices.Add(tagReader);
+                    lock (_readingDevices)
+                        _readingDevices.Add(tagReader);
                     return true;
                 }
                 else
@@ -136,29 +142,36 @@ namespace libRFID.Business
 
         private bool StartScoutingDevice(string deviceAddress)
         {
-            // Check if device is already scouting
-            if (IsDeviceScouted(deviceAddress))
-                return false;
+            lock (_scoutingThreads)
+            {
+                // Check if device is already scouting
+                if (IsDeviceScouted(deviceAddress))
+                    return false;
 
-            // Run scouting thread
-            Thread scoutingThread = new Thread(new ParameterizedThreadStart(ScoutDeviceThread));
-            // Registered before Start so the thread's loop condition sees its own key on the first
-            // check.
-            _scoutingThreads.Add(deviceAddress, scoutingThread);
-            scoutingThread.Start(deviceAddress);
+                // Run scouting thread
+                Thread scoutingThread = new Thread(new ParameterizedThreadStart(ScoutDeviceThread));
+                // Registered before Start so the thread's loop condition sees its own key on the
+                // first check.
+                _scoutingThreads.Add(deviceAddress, scoutingThread);
+                scoutingThread.Start(deviceAddress);
+            }
             return true;
         }
 
         private bool StopScoutingDevice(string deviceAddress)
         {
-            // Check if device isn't scouting
-            if (!IsDeviceScouted(deviceAddress))
-                return false;
+            Thread scoutingThread;
+            lock (_scoutingThreads)
+            {
+                // Check if device isn't scouting
+                if (!IsDeviceScouted(deviceAddress))
+                    return false;
 
-            // Removing the key is the stop signal; Join then waits for the thread's current sleep
-            // and connection attempt to finish.
-            Thread scoutingThread = _scoutingThreads[deviceAddress];
-            _scoutingThreads.Remove(deviceAddress);
+                // Removing the key is the stop signal; Join then waits for the thread's current
+                // sleep and connection attempt to finish.
+                scoutingThread = _scoutingThreads[deviceAddress];
+                _scoutingThreads.Remove(deviceAddress);
+            }
             scoutingThread.Join();
             return true;
         }
@@ -173,7 +186,7 @@ namespace libRFID.Business
             
             // Try open device until success or kill signal
             bool deviceFound = false;
-            while (_scoutingThreads.ContainsKey(deviceAddress) && !deviceFound)
+            while (IsDeviceScouted(deviceAddress) && !deviceFound)
             {
                 // Sleeps before the first attempt, so a device is retried at the earliest one
                 // second after scouting starts.
@@ -182,9 +195,11 @@ namespace libRFID.Business
             }
 
             // If scouting has not been stopped
-            if (_scoutingThreads.ContainsKey(deviceAddress))
+            bool scouting;
+            lock (_scoutingThreads)
+                scouting = _scoutingThreads.Remove(deviceAddress);
+            if (scouting)
             {
-                _scoutingThreads.Remove(deviceAddress);
                 RaiseFoundDevice(deviceAddress);
             }               
         }
@@ -207,7 +222,10 @@ namespace libRFID.Business
             List<string> devicesToCreate = new List<string>(associatedDevices);
 
             // Check each scouting thread correspondence with associatedDevices
-            foreach (string address in new List<string>(_scoutingThreads.Keys.ToList()))
+            List<string> scouted;
+            lock (_scoutingThreads)
+                scouted = new List<string>(_scoutingThreads.Keys.ToList());
+            foreach (string address in scouted)
             {
                 if (associatedDevices.Contains(address))
                 {
@@ -222,7 +240,10 @@ namespace libRFID.Business
             }
 
             // Check each reading device correspondence with associatedDevices
-            foreach (TagReader tagReader in new List<TagReader>(_readingDevices))
+            List<TagReader> reading;
+            lock (_readingDevices)
+                reading = new List<TagReader>(_readingDevices);
+            foreach (TagReader tagReader in reading)
             {
                 if (associatedDevices.Contains(tagReader.DeviceAddress))
                 {
@@ -236,7 +257,8 @@ namespace libRFID.Business
                 {
                     // Removed before Terminate so the Terminated handler finds it missing and does
                     // not start scouting it again.
-                    _readingDevices.Remove(tagReader);
+                    lock (_readingDevices)
+                        _readingDevices.Remove(tagReader);
                     tagReader.Terminate(true);
                 }
             }
@@ -259,14 +281,21 @@ namespace libRFID.Business
                 return;
 
             // Tell each scouting Threads to stop
-            foreach (string address in new List<string>(_scoutingThreads.Keys.ToList()))
+            List<string> scouted;
+            lock (_scoutingThreads)
+                scouted = new List<string>(_scoutingThreads.Keys.ToList());
+            foreach (string address in scouted)
             {
                 StopScoutingDevice(address);
             }
 
-            foreach (TagReader tagReader in new List<TagReader>(_readingDevices))
+            List<TagReader> reading;
+            lock (_readingDevices)
+                reading = new List<TagReader>(_readingDevices);
+            foreach (TagReader tagReader in reading)
             {
-                _readingDevices.Remove(tagReader);
+                lock (_readingDevices)
+                    _readingDevices.Remove(tagReader);
                 tagReader.Terminate(true);
             }
         }

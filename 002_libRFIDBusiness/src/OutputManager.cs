@@ -18,11 +18,11 @@ namespace libRFID.Business
 
         public override int NumConnectedDevices
         {
-            get { return _connectedDevices.Count; }
+            get { lock (_connectedDevices) return _connectedDevices.Count; }
         }
         public override int NumScoutedDevices
         {
-            get { return _scoutedDevices.Count; }
+            get { lock (_scoutedDevices) return _scoutedDevices.Count; }
         }
 
         private void On_WandEmulator_Terminated(object sender, System.EventArgs e)
@@ -32,12 +32,15 @@ namespace libRFID.Business
             {
                 wand.Terminated -= On_WandEmulator_Terminated;
 
-                if (_connectedDevices.Contains(wand))
+                bool connected;
+                lock (_connectedDevices)
+                    connected = _connectedDevices.Remove(wand);
+                if (connected)
                 {
-                    _connectedDevices.Remove(wand);
                     // A lost companion goes back to the scouted list so it can connect again
                     // through the listener.
-                    _scoutedDevices.Add(wand.DeviceAddress);
+                    lock (_scoutedDevices)
+                        _scoutedDevices.Add(wand.DeviceAddress);
                     RaiseLostDevice(wand.DeviceAddress);
                 }
             }
@@ -45,16 +48,19 @@ namespace libRFID.Business
 
         public override bool IsDeviceConnected(string deviceAddress)
         {
-            return _connectedDevices.Where(x => x.DeviceAddress == deviceAddress).Count() > 0;
+            lock (_connectedDevices)
+                return _connectedDevices.Where(x => x.DeviceAddress == deviceAddress).Count() > 0;
         }
         public override bool IsDeviceScouted(string deviceAddress)
         {
-            return _scoutedDevices.Where(x => x == deviceAddress).Count() > 0;
+            lock (_scoutedDevices)
+                return _scoutedDevices.Where(x => x == deviceAddress).Count() > 0;
         }
 
         public WandEmulator GetWandEmulator(string deviceAddress)
         {
-            return _connectedDevices.Where(x => x.DeviceAddress == deviceAddress).FirstOrDefault();
+            lock (_connectedDevices)
+                return _connectedDevices.Where(x => x.DeviceAddress == deviceAddress).FirstOrDefault();
         }
         
         /// <summary>
@@ -81,18 +87,25 @@ namespace libRFID.Business
             List<string> scoutedDevices = new List<string>(associatedDevices);
 
             // Check each scouted device correspondence with associatedDevices
-            foreach (string deviceAddress in new List<string>(_scoutedDevices))
+            List<string> scouted;
+            lock (_scoutedDevices)
+                scouted = new List<string>(_scoutedDevices);
+            foreach (string deviceAddress in scouted)
             {
                 if (associatedDevices.Contains(deviceAddress))
                     scoutedDevices.Remove(deviceAddress);
                 // Close now
                 // Because it's no longer associated
                 else
-                    _scoutedDevices.Remove(deviceAddress);
+                    lock (_scoutedDevices)
+                        _scoutedDevices.Remove(deviceAddress);
             }
 
             // Check each reading device correspondence with associatedDevices
-            foreach (WandEmulator wandEmulator in new List<WandEmulator>(_connectedDevices))
+            List<WandEmulator> connected;
+            lock (_connectedDevices)
+                connected = new List<WandEmulator>(_connectedDevices);
+            foreach (WandEmulator wandEmulator in connected)
             {
                 if (associatedDevices.Contains(wandEmulator.DeviceAddress))
                     scoutedDevices.Remove(wandEmulator.DeviceAddress);
@@ -102,14 +115,16 @@ namespace libRFID.Business
                 {
                     // Removed before Terminate so the Terminated handler does not move it back to
                     // the scouted list.
-                    _connectedDevices.Remove(wandEmulator);
+                    lock (_connectedDevices)
+                        _connectedDevices.Remove(wandEmulator);
                     wandEmulator.Terminate(true);
                 }
             }
 
             // Start scouting each devices left
             foreach (string deviceAddress in scoutedDevices)
-                _scoutedDevices.Add(deviceAddress);
+                lock (_scoutedDevices)
+                    _scoutedDevices.Add(deviceAddress);
         }
 
         public override void SwitchOff()
@@ -122,21 +137,30 @@ namespace libRFID.Business
             _listener.Disable();
             _listeningThread.Join();
 
-            foreach (WandEmulator wandEmulator in new List<WandEmulator>(_connectedDevices))
+            List<WandEmulator> connected;
+            lock (_connectedDevices)
+                connected = new List<WandEmulator>(_connectedDevices);
+            foreach (WandEmulator wandEmulator in connected)
             {
-                _connectedDevices.Remove(wandEmulator);
+                lock (_connectedDevices)
+                    _connectedDevices.Remove(wandEmulator);
                 wandEmulator.Terminate(true);
             }
-            _scoutedDevices.Clear();
+            lock (_scoutedDevices)
+                _scoutedDevices.Clear();
         }
 
         /// <summary>
         /// A failed write terminates that companion, which then moves it back to scouting through
-        /// its Terminated handler.
+        /// its Terminated handler; the companions are taken from a copy of the list, which that
+        /// handler changes.
         /// </summary>
         public void SendMessage(string message, string deviceToExclude)
         {
-            foreach (WandEmulator connectedDevice in _connectedDevices.Where(x => x.DeviceAddress != deviceToExclude))
+            List<WandEmulator> connectedDevices;
+            lock (_connectedDevices)
+                connectedDevices = _connectedDevices.Where(x => x.DeviceAddress != deviceToExclude).ToList();
+            foreach (WandEmulator connectedDevice in connectedDevices)
             {
                 if (!connectedDevice.Write(message))
                     connectedDevice.Terminate(true);
@@ -157,13 +181,16 @@ namespace libRFID.Business
                 if (deviceReader != default(DeviceReader) && deviceReader.Connected)
                 {
                     // Connections from addresses not awaited are closed straight away.
-                    if (_scoutedDevices.Contains(deviceReader.DeviceAddress))
+                    if (IsDeviceScouted(deviceReader.DeviceAddress))
                     {
                         WandEmulator wandEmulator = new WandEmulator(deviceReader);
                         wandEmulator.Terminated += On_WandEmulator_Terminated;
+                        // Listed as connected before it starts, so its Terminated handler finds it.
+                        lock (_connectedDevices)
+                            _connectedDevices.Add(wandEmulator);
+                        lock (_scoutedDevices)
+                            _scoutedDevices.Remove(deviceReader.DeviceAddress);
                         wandEmulator.Start();
-                        _connectedDevices.Add(wandEmulator);
-                        _scoutedDevices.Remove(deviceReader.DeviceAddress);
                         RaiseFoundDevice(deviceReader.DeviceAddress);
                     }
                     else

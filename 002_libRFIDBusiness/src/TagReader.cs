@@ -44,7 +44,7 @@ namespace libRFID.Business
         /// <summary>
         /// The pattern of every RFID tag ID.
         /// </summary>
-        public const string tagPattern = "E[a-zA-z0-9]{15}";
+        public const string tagPattern = "E[a-zA-Z0-9]{15}";
 
         /// <summary>
         /// The pattern of the start of a data block.
@@ -329,13 +329,11 @@ namespace libRFID.Business
         /// <returns>True if the message was sent sucessfully, false otherwise.</returns>
         public Boolean Write(String message)
         {
-            // Only an exception counts as failure here, and it also stops the reader with a
-            // disconnect.
+            // An exception also stops the reader with a disconnect.
             try
             {
                 // Writes the message through the connection.
-                _deviceReader.WriteText(message);
-                return true;
+                return _deviceReader.WriteText(message);
             }
             catch (Exception)
             {
@@ -350,8 +348,11 @@ namespace libRFID.Business
         /// </summary>
         public void Start()
         {
-            // Resets the flags so a terminated reader can be started again. The timer starts
-            // before the thread, so inactivity counts from this call.
+            // Resets the flags so a terminated reader can be started again, once its previous
+            // thread has ended. The timer starts before the thread, so inactivity counts from this
+            // call.
+            if (_mainThread != null)
+                _mainThread.Join();
             this._toTerminate = false;
             this._disconnectOnTermination = true;
             this._inactivityTimer.Start();

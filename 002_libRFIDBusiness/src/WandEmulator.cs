@@ -161,8 +161,7 @@ namespace libRFID.Business
             try
             {
                 lock (_writingLock)
-                    _deviceReader.WriteText(message);
-                return true;
+                    return _deviceReader.WriteText(message);
             }
             catch (Exception)
             {
@@ -182,8 +181,7 @@ namespace libRFID.Business
             try
             {
                 lock (_writingLock)
-                    _deviceReader.Write(data, numBytes);
-                return true;
+                    return _deviceReader.Write(data, numBytes);
             }
             catch (Exception)
             {
@@ -197,8 +195,11 @@ namespace libRFID.Business
         /// </summary>
         public void Start()
         {
-            // Resets the flags so a terminated emulator can be started again. The timer starts
-            // before the thread, so inactivity counts from this call.
+            // Resets the flags so a terminated emulator can be started again, once its previous
+            // thread has ended. The timer starts before the thread, so inactivity counts from this
+            // call.
+            if (_mainThread != null)
+                _mainThread.Join();
             this._toTerminate = false;
             this._disconnectOnTermination = true;
             this._inactivityTimer.Start();

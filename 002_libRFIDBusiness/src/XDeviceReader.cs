@@ -72,7 +72,10 @@ namespace libRFID.Business
                     }
                     catch (Exception)
                     {
-                        // Clears any partial state before the next service id is tried.
+                        // Closes the failed socket and clears any partial state before the next
+                        // service id is tried.
+                        socket.Close();
+                        socket.Dispose();
                         this.DisconnectionProcedure();
                     }
                 }

@@ -7,6 +7,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using libInterfaces.ViewModel;
+using libRFID.Business;
 using libWPC.Business;
 using libWPC.Data;
 using libWPC.ViewModel;
@@ -44,6 +45,27 @@ namespace LibTests
         private static void Select(VMMain main, string address)
         {
             main.DevicesVM.SelectedBluetoothDeviceIndex = main.DevicesVM.BluetoothDevices.ToList().IndexOf(main.DevicesVM.GetBluetoothDeviceByAddress(address).Value);
+        }
+
+        /// <summary>A reader that reads no tags, to drive TagReader's own calls.</summary>
+        private class IdleReader : TagReader
+        {
+            public IdleReader(DeviceReader deviceReader) : base(deviceReader, false) { }
+            protected override bool ReadTags() { return false; }
+        }
+
+        /// <summary>Stopped without disconnecting and started again at once, as the collection transfer does, then stopped: it ends once.</summary>
+        private static void AssertRestartEndsOnce(Action<EventHandler> subscribe, Action start, Action<bool> terminate)
+        {
+            int ended = 0;
+            subscribe((s, e) => Interlocked.Increment(ref ended));
+            start();
+            terminate(false);
+            start();
+            terminate(true);
+            Phone.WaitFor(() => ended > 0);
+            Thread.Sleep(300);
+            Assert.Equal(1, ended);
         }
 
         [Fact]
@@ -94,6 +116,11 @@ namespace LibTests
                 main.DevicesVM.SetDeviceTagReaderType(main.DevicesVM.GetDevice(WandAddress), true);
                 main.DevicesVM.SetDeviceAutoOff(main.DevicesVM.GetDevice(WandAddress), 300);
                 Phone.WaitFor(() => wand.IsBoard && wand.AutoOffSeconds == 300);
+
+                // A write on a link that is not open fails.
+                var idle = new IdleReader(new XDeviceReader(WandAddress));
+                Assert.False(idle.Write("$:0\r\n"));
+                AssertRestartEndsOnce(h => idle.Terminated += h, idle.Start, idle.Terminate);
             }
             finally
             {
@@ -163,6 +190,11 @@ namespace LibTests
                     Phone.WaitFor(() => reason != null);
                     Assert.Equal("Friend denied the sharing", reason);
                     Phone.WaitFor(() => answers() == answered + 1);
+
+                    var emulator = new WandEmulator(new XDeviceReader(FriendAddress));
+                    Assert.False(emulator.Write(WandEmulator.PingPattern));
+                    Assert.False(emulator.Write(new byte[] { 1 }, 1));
+                    AssertRestartEndsOnce(h => emulator.Terminated += h, emulator.Start, emulator.Terminate);
                 }
                 finally
                 {
