@@ -206,6 +206,12 @@ namespace LibTests
                 chunks = 0;
                 Assert.True(Send(main));
                 Assert.Equal(0, chunks);
+
+                // A file another reader holds open is sent as well.
+                File.Delete(Path.Combine(receivedDir, "apple.jpg"));
+                using (File.OpenRead(picture))
+                    Assert.True(Send(main));
+                Assert.Equal(3, chunks);
             }
             finally
             {

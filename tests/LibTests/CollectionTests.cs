@@ -57,6 +57,14 @@ namespace LibTests
             db.CurrentUser = first;
             Assert.Equal(second, Assert.Single(db.ReceivedCollections));
             Assert.Equal(new[] { "Apple", "Ball" }, Phone.Open().DatabaseVM.ReceivedCollections.Single().Cards.Select(x => x.Name));
+
+            // A re-import that fails (a message on two lines) leaves no copy, and nothing of it is saved later.
+            db.AddCard("Cake", "I want\na cake", "", "", 1, -1, -1, false);
+            Assert.Null(db.ImportSerializedCollection("Friend", "/received", db.SerializeOwnCollection()));
+            Assert.Empty(db.ReceivedCollections);
+            db.DelCard(db.OwnCards.Single(x => x.Name == "Cake"));
+            Assert.NotNull(db.ImportSerializedCollection("Friend", "/received", db.SerializeOwnCollection()));
+            Assert.Equal(new[] { "Apple", "Ball" }, Phone.Open().DatabaseVM.ReceivedCollections.Single().Cards.Select(x => x.Name));
         }
     }
 }

@@ -23,6 +23,11 @@ namespace LibTests
             Assert.Equal(new[] { "Apple", "Basic 2" }, played);
             Assert.Equal(new[] { "NFC", "Touch" }, db.CurrentUserHistory.Select(x => x.Device.Name));
             Assert.Equal(2, main.NumUnreadCardEvents);
+
+            // Another user has not bound the tag.
+            db.CurrentUser = db.AddUser("Other", System.DateTime.Now, "", "", "");
+            main.DevicesVM.ReceiveTagFromNFC("E200000000000001");
+            Assert.Equal("Unknown card", played.Last());
         }
 
         [Fact]

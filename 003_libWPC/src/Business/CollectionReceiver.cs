@@ -56,8 +56,8 @@ namespace libWPC.Business
 
         // Received successfully
         private bool _transferSuccessful = false;
-        // Indicates if the thread should terminate
-        private bool _toTerminate = false;
+        // Indicates if the thread should terminate; set from other threads too
+        private volatile bool _toTerminate = false;
 
         // Termination reason
         private string _terminationReason = string.Empty;
@@ -289,13 +289,14 @@ namespace libWPC.Business
             if (_currentFile == null)
                 return;
 
-            // If the whole file wasn't written, delete it
-            if (_currentFile.Length < _currentFileLength)
-                File.Delete(_currentFilePath);
-
+            long written = _currentFile.Length;
             _currentFile.Close();
             _currentFile.Dispose();
             _currentFile = null;
+
+            // If the whole file wasn't written, delete it
+            if (written < _currentFileLength)
+                File.Delete(_currentFilePath);
         }
 
         /// <summary>
@@ -303,8 +304,8 @@ namespace libWPC.Business
         /// </summary>
         public void Terminate(string reason)
         {
-            _toTerminate = true;
             _terminationReason = reason;
+            _toTerminate = true;
 
             // Stop writing file if necessary
             if (_currentFile != null)

@@ -61,8 +61,8 @@ namespace libWPC.Business
 
         // Transfer result
         private bool _transferSuccessful = false;
-        // Indicates if the thread should terminate
-        private bool _toTerminate = false;
+        // Indicates if the thread should terminate; set from other threads too
+        private volatile bool _toTerminate = false;
         // Reason for termination
         private string _terminationReason = string.Empty;
 
@@ -212,6 +212,10 @@ namespace libWPC.Business
             if (read != null && read.Length > WandEmulator.PingPattern.Length && read.EndsWith(WandEmulator.PingPattern))
                 _targetDevice.Write(WandEmulator.PingPattern);
 
+            // Stop writing file if necessary, on this thread that reads it, however the loop ended
+            if (_currentFile != null)
+                StopWritingFile();
+
             // Return to read state
             _targetDevice.Start();
 
@@ -267,7 +271,7 @@ namespace libWPC.Business
         /// </summary>
         public void StartWritingFile()
         {
-            _currentFile = File.Open(_currentFileInfo.FullName, FileMode.Open);
+            _currentFile = File.OpenRead(_currentFileInfo.FullName);
             _currentFileSent = 0;
 
             WriteFileChunk();
@@ -308,16 +312,12 @@ namespace libWPC.Business
         }
 
         /// <summary>
-        /// Terminates the sending process
+        /// Terminates the sending process; the listening thread closes the current file
         /// </summary>
         public void Terminate(string reason)
         {
-            _toTerminate = true;
             _terminationReason = reason;
-
-            // Stop writing file if necessary
-            if (_currentFile != null)
-                StopWritingFile();
+            _toTerminate = true;
         }
 
         private enum DataSent

@@ -257,6 +257,8 @@ namespace libWPC.Data
         public DbCollection ImportCollection(string owner, string receivedFilesPath,
             IEnumerable<string> categories, IEnumerable<string> cards, IEnumerable<string> categoriesCards, IEnumerable<string> tags)
         {
+            // The entities tracked before the import; after a failure any other entry is the import's
+            var tracked = new HashSet<object>(ChangeTracker.Entries().Select(x => x.Entity), ReferenceEqualityComparer.Instance);
             using (var transaction = this.Database.BeginTransaction())
             {
                 try
@@ -363,6 +365,10 @@ namespace libWPC.Data
                 catch (Exception)
                 {
                     transaction.Rollback();
+                    // The rows of the import, saved or not, are gone from the store, so the
+                    // context forgets them too
+                    foreach (var entry in ChangeTracker.Entries().Where(x => !tracked.Contains(x.Entity)).ToList())
+                        entry.State = EntityState.Detached;
                     return null;
                 }
             }
@@ -684,7 +690,7 @@ namespace libWPC.Data
             var source = IsDeviceInternal(deviceAddress) ? DbTag.SourceType.Internal : DbTag.SourceType.External;
 
             // Obtenemos la información del tag del dispositivo.
-            var tag = _tags.FirstOrDefault(x => x.Code.Equals(tagCode) && ((int)x.Source == 0 || (int)x.Source == (int)source));
+            var tag = _tags.FirstOrDefault(x => x.Code.Equals(tagCode) && x.Collection.User.Equals(CurrentUser) && ((int)x.Source == 0 || (int)x.Source == (int)source));
 
             if (tag == null)
                 return CurrentUser.UnknownCard;

@@ -296,15 +296,15 @@ namespace libWPC.ViewModel {
 			// copy from this owner is replaced.
 			var alreadyImportedCollection = CurrentUserCollections.FirstOrDefault(x => x.Owner.Equals(owner));
 
-			// The import runs before the old copy is dropped, so a failed import (null) keeps the
-			// previous collection in place.
+			// The database drops the old copy before importing, so even a failed import (null)
+			// leaves none.
 			var collection = _database.ImportSerializedCollection(owner, receivingPath, xmlDatabase);
-			if(collection == null) return null;
 
 			// A collection with the same owner is replaced. Only its view entries are removed
 			// here, with no database call.
 			if(alreadyImportedCollection != null) 
 				DelCollection(alreadyImportedCollection, false);
+			if(collection == null) return null;
 
 			var vmCollection = new VMCollection(collection);
 			vmCollection.PropertyChanged += On_Collection_PropertyChanged;
@@ -475,8 +475,10 @@ namespace libWPC.ViewModel {
 				/* Remover associações na view: */
 				foreach(var record in associatedRecords) 
 					_history.Remove(record);
-				foreach(var tag in associatedTags) 
+				foreach(var tag in associatedTags) {
+					tag.PropertyChanged -= On_Tag_PropertyChanged;
 					_tags.Remove(tag);
+				}
 
 				vmCard.PropertyChanged -= On_Card_PropertyChanged;
 				_cards.Remove(vmCard);

@@ -323,8 +323,11 @@ namespace libWPC.ViewModel
 		public void On_DeviceTimer_Elapsed(object sender, ElapsedEventArgs e)
 		{
 			// The timer entry is found through the sender. The entry is removed before anything
-			// else so that a later Found for the same device counts as a new event.
+			// else so that a later Found for the same device counts as a new event. A device found
+			// again while this callback waited for the lock has removed it already.
 			DeviceTimer timer = _deviceTimers.FirstOrDefault(x => x.Timer.Equals(sender));
+			if (timer == null)
+				return;
 			string device = timer.Device;
 			bool isInput = timer.IsInput;
 			_deviceTimers.Remove(timer);
