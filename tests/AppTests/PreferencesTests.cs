@@ -1,4 +1,6 @@
 using System.IO;
+using System.Linq;
+using Android.Driver;
 using Xunit;
 
 namespace AppTests
@@ -23,6 +25,16 @@ namespace AppTests
         [Fact]
         public void A8_SettingsLastAndABackedUpDatabaseIsRestored()
         {
+            // An emptied number field leaves the slideshow time as it was (on this process's phone).
+            Phones.InProcess();
+            Device.Menu("menu_main_preferences");
+            string time = Device.Screen().Split('\n').First(l => l.Contains("pref SlideshowTime"));
+            Device.Pref("SlideshowTime", string.Empty);
+            string emptied = Device.Screen();
+            Assert.Contains(time, emptied);
+            Assert.DoesNotContain("error:", emptied);
+            Phones.ToMain();
+
             string storage = Phones.NewStorage();
             string song = Path.Combine(storage, "song.mp3");
             File.WriteAllText(song, "la");

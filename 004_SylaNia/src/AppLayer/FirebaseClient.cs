@@ -549,8 +549,8 @@ namespace SylaNia.AppLayer
 			request.AddHeader("Sender", "id=YOUR_FCM_SENDER_ID");
 
 			request.RequestFormat = DataFormat.Json;
-			var messageContent = "{ \"data\" : {\"type\":\"" + type + "\", \"sender\":\"" + sender + "\", \"content\":\"" + content + "\"}, \"to\": \"/topics/" + contact + "\"}";
-			request.AddParameter("Application/Json", messageContent, ParameterType.RequestBody);
+			var messageContent = new { data = new { type = type, sender = sender, content = content }, to = "/topics/" + contact };
+			request.AddJsonBody(messageContent);
 
 			var taskCompletionSource = new TaskCompletionSource<Object>();
 			_rest.ExecuteAsync<Object>(request, (response) =>

@@ -341,12 +341,14 @@ namespace SylaNia.AppLayer
         {
             if (File.Exists(filePath)) return;
 
-            Stream pathFile = Assets.Open("Contents/" + fileName);
-            Stream fileStream = new FileStream(filePath, FileMode.Create);
-            pathFile.CopyTo(fileStream);
-            fileStream.Flush();
-            fileStream.Close();
-            pathFile.Close();
+            using (Stream pathFile = Assets.Open("Contents/" + fileName))
+            using (Stream fileStream = new FileStream(filePath, FileMode.Create))
+            {
+                pathFile.CopyTo(fileStream);
+                fileStream.Flush();
+                fileStream.Close();
+                pathFile.Close();
+            }
         }
         #endregion
 
@@ -451,7 +453,7 @@ namespace SylaNia.AppLayer
             {
 
                 TelephonyManager tm = (TelephonyManager)GetSystemService(Android.Content.Context.TelephonyService);
-                countryCode = tm.SimCountryIso != null ? tm.SimCountryIso : tm.NetworkCountryIso;
+                countryCode = !string.IsNullOrEmpty(tm.SimCountryIso) ? tm.SimCountryIso : tm.NetworkCountryIso;
                 countryCode = countryCode.ToUpper();
             }
 

@@ -38,7 +38,9 @@ namespace Common
         protected override void UpdateView()
         {
             #region "Property To Property"
-            if (_target.PropertyInfo.PropertyType == _source.PropertyInfo.PropertyType)
+            // A sub-property named on a collection is no property of the collection type, so it has
+            // no PropertyInfo here and the collection cases below take it.
+            if (_target.PropertyInfo.PropertyType == _source.PropertyInfo?.PropertyType)
             {
                 _activity.RunOnUiThread(() =>
                 {
@@ -51,7 +53,7 @@ namespace Common
             {
                 _activity.RunOnUiThread(() =>
                 {
-                    _target.PropertyValue = _source.PropertyValue.ToString();
+                    _target.PropertyValue = _source.PropertyValue?.ToString();
                 });
             }
             #endregion

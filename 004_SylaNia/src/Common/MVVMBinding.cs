@@ -56,9 +56,9 @@ namespace Common
 
         private void On_ViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            // An empty property name means all properties changed, so the view refreshes for it as
-            // well as for the bound base property.
-            if (e.PropertyName.Equals(_source.PropertyBaseInfo.Name) || e.PropertyName.Equals(String.Empty))
+            // An empty or null property name means all properties changed, so the view refreshes for
+            // it as well as for the bound base property.
+            if (String.Equals(e.PropertyName, _source.PropertyBaseInfo.Name) || String.IsNullOrEmpty(e.PropertyName))
             {
                 SubscribeSubViewModel();
                 UpdateView();
@@ -69,7 +69,7 @@ namespace Common
         {
             // Compares against the sub-property only, so changes to other members of the child
             // object do not refresh the view.
-            if (e.PropertyName.Equals(_source.PropertySubInfo.Name) || e.PropertyName.Equals(String.Empty))
+            if (String.Equals(e.PropertyName, _source.PropertySubInfo?.Name) || String.IsNullOrEmpty(e.PropertyName))
             {
                 UpdateView();
             }
@@ -102,17 +102,26 @@ namespace Common
             }
             else
             {
-                if (target_value is IConvertible)
+                try
                 {
-                    // IConvertible values such as "42" or 3.0 convert straight to the property
-                    // type; a value that cannot be converted throws from Convert.ChangeType.
-                    setter_value = Convert.ChangeType(target_value, _source.PropertyInfo.PropertyType);
+                    if (target_value is IConvertible)
+                    {
+                        // IConvertible values such as "42" or 3.0 convert straight to the property
+                        // type; a value that cannot be converted throws from Convert.ChangeType.
+                        setter_value = Convert.ChangeType(target_value, _source.PropertyInfo.PropertyType);
+                    }
+                    else
+                    {
+                        // Non-convertible values go through their string form first, so conversion
+                        // depends on what ToString() returns.
+                        setter_value = Convert.ChangeType(target_value.ToString(), _source.PropertyInfo.PropertyType);
+                    }
                 }
-                else
+                catch (Exception ex) when (ex is FormatException || ex is OverflowException)
                 {
-                    // Non-convertible values go through their string form first, so conversion
-                    // depends on what ToString() returns.
-                    setter_value = Convert.ChangeType(target_value.ToString(), _source.PropertyInfo.PropertyType);
+                    // A text that is no value of the property's type, such as an emptied number
+                    // field, leaves the property as it was.
+                    return;
                 }
             }
 

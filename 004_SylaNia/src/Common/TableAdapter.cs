@@ -95,7 +95,8 @@ namespace Common {
 				PropertyInfo resourceProperty = resource.GetType().GetProperty(item.TargetProperty);
 				// If the view has a property with that name, the value is set directly or as its
 				// string form. Otherwise the name is taken as a method that receives an Android
-				// Uri parsed from the value cast to string, such as SetImageURI on an ImageView.
+				// Uri parsed from the value cast to string, such as SetImageURI on an ImageView; an
+				// empty (database null) column gives it null, which clears an image.
 				if (resourceProperty != null) {
 					if (resourceProperty.PropertyType == data.GetType()) {
 						//If source and target is of the same class, 
@@ -114,7 +115,7 @@ namespace Common {
 				}
 				else {
 					MethodInfo resourceMethod = resource.GetType().GetMethod(item.TargetProperty);
-					resourceMethod.Invoke(resource, new object[] { Android.Net.Uri.Parse((string)data) });
+					resourceMethod.Invoke(resource, new object[] { (data is DBNull) ? null : Android.Net.Uri.Parse((string)data) });
 				}
 			}
 		}

@@ -42,14 +42,13 @@ namespace SylaNia.View
         #region Properties
         /// <summary>
         /// Mirrors the running state through the switch menu item's icon, so it can be bound to the
-        /// view model flag.
+        /// view model flag; it reads that flag, which the icon shows.
         /// </summary>
         public bool IsRunning
         {
             get
             {
-                // Throws if read before OnCreateOptionsMenu has assigned the menu item.
-                return (_switchConnections.Icon.Equals(Resource.Drawable.PowerConnectionOn));
+                return (_isInput) ? _vmMain.DevicesVM.IsInputRunning : _vmMain.DevicesVM.IsOutputRunning;
             }
             set
             {

@@ -79,13 +79,15 @@ namespace SylaNia.View
             {
                 return false;
             }
+            int count = _previousDirs.Count();
             RefreshFilesList(_previousDirs.Last());
             if (_previousDirs.Count()>1)
             {
                 // Refreshing to the last entry pushed the current directory again, so two entries
-                // are dropped: the one just pushed and the one just returned to; with a single
-                // entry it stays, since RefreshFilesList adds nothing when the path is unchanged.
-                _previousDirs.RemoveRange(_previousDirs.Count()-2, 2);
+                // are dropped: the one just pushed and the one just returned to. A refresh that
+                // failed pushed nothing, so only the entry it could not list is dropped; a single
+                // entry stays.
+                _previousDirs.RemoveRange(count-1, _previousDirs.Count()-count+1);
             }
             return true;
         }
