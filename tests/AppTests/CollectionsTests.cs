@@ -79,12 +79,27 @@ namespace AppTests
                 Device.LongRow("FrConfigureCards_Cards", RowOf(Device.Screen(), ": T2 Ball"));
                 Device.Choose(0);
                 Device.Type("text_Name", "T2 Big ball");
+                Device.Type("text_MediaRate", "");
+                Device.Tap("button_Save");
+                Assert.Contains("toast: Unable to save the card", Device.Screen());
+                Assert.Equal("T2 Ball", ball.Name);
+                Device.Type("text_MediaRate", "1");
                 Device.Tap("button_Save");
                 Assert.Equal("T2 Big ball", ball.Name);
                 Device.LongRow("FrConfigureCards_Cards", RowOf(Device.Screen(), ": T2 Big ball"));
                 Device.Choose(2);
                 Assert.Contains("toast: Card copied", Device.Screen());
                 Assert.Equal("file://" + song, db.OwnCards.Single(x => x.Name == "T2 Big ball_copy").Media);
+                // A name with a path separator and a new image: the image is saved in the collection folder.
+                Device.LongRow("FrConfigureCards_Cards", RowOf(Device.Screen(), ": T2 Big ball_copy"));
+                Device.Choose(0);
+                Device.Type("text_Name", "T2 Big/ball");
+                Device.Tap("button_Image");
+                Device.Pick(picture);
+                Device.Tap("button_Save");
+                string slashImage = db.OwnCards.Single(x => x.Name == "T2 Big/ball").Image;
+                Assert.StartsWith("file://" + Path.Combine(storage, "SylaNia", "MyCollection", "Card_T2 Big_ball_"), slashImage);
+                Assert.True(File.Exists(slashImage.Substring("file://".Length)));
 
                 Device.Swipe("configure_pager", 0);
                 Device.TapRow("FrConfigureCategories_Categories", RowOf(Device.Screen(), ": T2 Toys"));
@@ -104,9 +119,18 @@ namespace AppTests
                 Assert.DoesNotContain(db.OwnCategories, x => x.Name == "T2 Games");
                 Assert.Equal(new[] { db.CurrentUser.Uncategorized.Name }, ball.AssociatedCategories.Select(x => x.Name));
                 Device.LongRow("FrConfigureCategories_Categories", RowOf(Device.Screen(), ": T2 Toys_copy"));
+                Device.Choose(0);
+                Device.Type("FEditCategory_Name", "T2 Toys/copy");
+                Device.Tap("FEditCategory_SelectImage");
+                Device.Pick(picture);
+                Device.Tap("FEditCategory_Save");
+                slashImage = db.OwnCategories.Single(x => x.Name == "T2 Toys/copy").Image;
+                Assert.StartsWith("file://" + Path.Combine(storage, "SylaNia", "MyCollection", "Category_T2 Toys_copy_"), slashImage);
+                Assert.True(File.Exists(slashImage.Substring("file://".Length)));
+                Device.LongRow("FrConfigureCategories_Categories", RowOf(Device.Screen(), ": T2 Toys/copy"));
                 Device.Choose(1);
                 Device.Swipe("configure_pager", 1);
-                Device.LongRow("FrConfigureCards_Cards", RowOf(Device.Screen(), ": T2 Big ball_copy"));
+                Device.LongRow("FrConfigureCards_Cards", RowOf(Device.Screen(), ": T2 Big/ball"));
                 Device.Choose(1);
                 Device.TapRow("FrConfigureCards_Cards", RowOf(Device.Screen(), ": T2 Big ball"));
                 Device.Menu("menu_Delete");

@@ -55,6 +55,11 @@ namespace AppTests
                 phone.Do("type dialog b1.db");
                 phone.Do("button positive");
                 Assert.True(File.Exists(Path.Combine(storage, "SylaNia", "Database", "b1.db")));
+                phone.Do("pref BackupDatabase");
+                phone.Do("type dialog b1.db");
+                string again = phone.Do("button positive");
+                Assert.Matches("toast: .*b1.db' already exists", again);
+                Assert.DoesNotContain("error:", again);
                 Assert.Contains("activity FMain", phone.Do("pref Language it"));
             }
 

@@ -183,8 +183,8 @@ namespace SylaNia.View
             // Start animation only with existing page.
             if (_pager.CurrentItem <= 0) return;
 
-            // Choose card.
-            VMCard currentCard = _vmMain.PlayVM.SelectableCards.ElementAt (_pager.CurrentItem - 1);
+            // Choose card: the trailing fake page shows the first card until the wrap jump runs.
+            VMCard currentCard = _vmMain.PlayVM.SelectableCards.ElementAt (_pagerAdapter.GetRealPosition (_pager.CurrentItem));
 
             // Non-basic cards need CheckPremium to pass first.
             if (currentCard.IsBasic || ((WPCApp)Application).CheckPremium ())

@@ -228,6 +228,7 @@ namespace SylaNia.View
 					Finish();
 					Bundle bundle = new Bundle();
 					bundle.PutBoolean( "IsEditing", true );
+					bundle.PutBoolean( "IsUnknown", _isUnknown );
 					ShowActivity( typeof( FEditCard ), bundle );
 					break;
 				
@@ -346,11 +347,20 @@ namespace SylaNia.View
 
 		private void On_Save_Click( object sender, System.EventArgs e )
 		{
+			// An empty or non-numeric rate or checked bound leaves the card as it was.
+			int mediaRate, mediaFrom = -1, mediaTo = -1;
+			if ( !int.TryParse( _mediaRate.Text, out mediaRate ) || ( _mediaFromCheck.Checked && !int.TryParse( _mediaFrom.Text, out mediaFrom ) ) || ( _mediaToCheck.Checked && !int.TryParse( _mediaTo.Text, out mediaTo ) ) )
+			{
+				Toast.MakeText( this, WPCStrings.General.UnableToSaveCard, ToastLength.Short ).Show();
+				return;
+			}
+			
 			if ( _imageChanged )
 			{
 				// A timestamp down to the second keeps file names for the same card name apart;
-				// the name goes into the file name as typed.
-				string destFile = Path.Combine( WPCApp.MyCollectionDirPath, string.Format( "Card_{0}_{1}.jpg", _name.Text, System.DateTime.Now.ToString( "yyyyMMddHHmmss" ) ) );
+				// the name goes into the file name with each character a file name cannot hold
+				// (a path separator) turned into "_", so the file stays in the collection folder.
+				string destFile = Path.Combine( WPCApp.MyCollectionDirPath, string.Format( "Card_{0}_{1}.jpg", string.Join( "_", _name.Text.Split( Path.GetInvalidFileNameChars() ) ), System.DateTime.Now.ToString( "yyyyMMddHHmmss" ) ) );
 				Stream stream = new FileStream( destFile, FileMode.Create );
 				( _selectImage.Drawable as BitmapDrawable ).Bitmap.Compress( Bitmap.CompressFormat.Jpeg, 80, stream );
 				stream.Close();
@@ -359,8 +369,7 @@ namespace SylaNia.View
 			
 			if ( _editingCard == null )
 			{
-				// int.Parse throws on an empty or non-numeric rate or bound.
-				var card = _vmMain.DatabaseVM.AddCard( _name.Text, _message.Text, _imagePath, _media.Text, int.Parse( _mediaRate.Text ), _mediaFromCheck.Checked ? int.Parse( _mediaFrom.Text ) : -1, _mediaToCheck.Checked ? int.Parse( _mediaTo.Text ) : -1, false );
+				var card = _vmMain.DatabaseVM.AddCard( _name.Text, _message.Text, _imagePath, _media.Text, mediaRate, mediaFrom, mediaTo, false );
 				if ( card == null )
 				{
 					Toast.MakeText( this, WPCStrings.General.UnableToSaveCard, ToastLength.Short ).Show();
@@ -400,9 +409,9 @@ namespace SylaNia.View
 				_editingCard.Message = _message.Text;
 				_editingCard.Image = _imagePath;
 				_editingCard.Media = _media.Text;
-				_editingCard.MediaRate = int.Parse( _mediaRate.Text );
-				_editingCard.MediaFrom = _mediaFromCheck.Checked ? int.Parse( _mediaFrom.Text ) : -1;
-				_editingCard.MediaTo = _mediaToCheck.Checked ? int.Parse( _mediaTo.Text ) : -1;
+				_editingCard.MediaRate = mediaRate;
+				_editingCard.MediaFrom = mediaFrom;
+				_editingCard.MediaTo = mediaTo;
 			}
 			
 			Finish();
@@ -446,6 +455,10 @@ namespace SylaNia.View
 				int column_index = cursor.GetColumnIndexOrThrow( MediaStore.MediaColumns.Data );
 				cursor.MoveToFirst();
 				realPath = cursor.GetString( column_index );
+			}
+			if ( cursor != null )
+			{
+				cursor.Close();
 			}
 			
 			return "file://" + realPath;

@@ -171,6 +171,7 @@ namespace SylaNia.View
 					Finish();
 					Bundle modifyArgs = new Bundle();
 					modifyArgs.PutBoolean("IsEditing", true);
+					modifyArgs.PutBoolean("IsUncategorized", _isUncategorized);
 					ShowActivity(typeof(FEditCategory), modifyArgs);
 					break;
 				case Resource.Id.EditCategoryMenu_Delete:
@@ -236,8 +237,9 @@ namespace SylaNia.View
 			if (_imageChanged)
 			{
 				// A timestamp in the file name keeps each save unique, e.g.
-				// "Category_Toys_20240101120000.jpg" for name "Toys".
-				string dstFile = System.IO.Path.Combine(WPCApp.MyCollectionDirPath, "Category_" + _name.Text + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".jpg");
+				// "Category_Toys_20240101120000.jpg" for name "Toys"; each character a file name
+				// cannot hold (a path separator) becomes "_", so the file stays in the collection folder.
+				string dstFile = System.IO.Path.Combine(WPCApp.MyCollectionDirPath, "Category_" + string.Join("_", _name.Text.Split(System.IO.Path.GetInvalidFileNameChars())) + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".jpg");
 				Stream stream = new FileStream(dstFile, FileMode.Create);
 				(_selectImage.Drawable as BitmapDrawable).Bitmap.Compress(Bitmap.CompressFormat.Jpeg, 80, stream);
 				stream.Close();

@@ -162,8 +162,16 @@ namespace SylaNia.View
             // the second part unchanged if it is a rooted path.
             string databaseFullPath = Path.Combine(WPCApp.DBDirPath, _backupDatabaseFile.Text);
 
-            // File.Copy without overwrite throws if a file with that name already exists.
-            File.Copy(WPCApp.DBFilePath, databaseFullPath);
+            // File.Copy without overwrite throws if a file with that name already exists (or the
+            // name is empty, naming the folder itself); the reason is shown and nothing is copied.
+            try
+            {
+                File.Copy(WPCApp.DBFilePath, databaseFullPath);
+            }
+            catch (IOException ex)
+            {
+                Toast.MakeText(Activity, ex.Message, ToastLength.Long).Show();
+            }
         }
 
         public void On_BackupDatabase_NegativeClick(object sender, DialogClickEventArgs e)

@@ -17,6 +17,8 @@ namespace SylaNia.View
     public class FrReceivingDialog : FrSharingDialog
     {
         CollectionReceiver _collectionReceiver;
+        string _path;
+        List<string> _existingFiles;
         int _numFiles;
 
         protected override int NumFiles
@@ -25,8 +27,8 @@ namespace SylaNia.View
         }
 
         /// <summary>
-        /// The transfer starts in the constructor, before the dialog exists, so receiver events can
-        /// come before OnCreateDialog.
+        /// The transfer starts in OnCreateDialog, once the fragment is attached and its views exist,
+        /// so no receiver event comes before them.
         /// </summary>
         public FrReceivingDialog(VMDevice vmDevice, string path, List<string> existingFiles)
         {
@@ -37,7 +39,8 @@ namespace SylaNia.View
             _collectionReceiver.ReceivedFileChunk += On_CReceiver_ReceivedFileChunk;
             _collectionReceiver.Terminated += On_CReceiver_Terminated;
 
-            _collectionReceiver.Start(path, existingFiles);
+            _path = path;
+            _existingFiles = existingFiles;
         }
 
         /// <summary>
@@ -57,6 +60,7 @@ namespace SylaNia.View
 
             // The database always comes first, so the dialog opens with the database step shown.
             StartTransferringDatabase(WPCStrings.General.ReceivingDatabase);
+            _collectionReceiver.Start(_path, _existingFiles);
 
             return dialog;
         }
