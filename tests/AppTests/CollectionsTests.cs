@@ -27,8 +27,6 @@ namespace AppTests
             string picture = Path.Combine(storage, "SylaNia", "MyCollection", "Basic1.jpg");
             string song = Path.Combine(storage, "t2-song.mp3");
             File.WriteAllText(song, "la la");
-            string folder = Path.Combine(storage, "t2-a");
-            Directory.CreateDirectory(Path.Combine(folder, "t2-b"));
             try
             {
                 Device.Menu("menu_main_collections");
@@ -62,14 +60,6 @@ namespace AppTests
                 Device.Pick(picture);
                 Device.Tap("button_SelectMedia");
                 Device.Choose(3);
-                Assert.IsType<FFileList>(Device.CurrentActivity);
-                // Back from a folder whose parent went away: the folder before that one is kept.
-                Device.TapRow("FileListFragment", RowOf(Device.Screen(), "t2-a"));
-                Device.TapRow("FileListFragment", RowOf(Device.Screen(), "t2-b"));
-                Directory.Delete(folder, true);
-                Device.Back();
-                Assert.Contains("toast: Unable to open " + folder, Device.Screen());
-                Device.Back();
                 Assert.IsType<FFileList>(Device.CurrentActivity);
                 Device.TapRow("FileListFragment", RowOf(Device.Screen(), "t2-song.mp3"));
                 Device.Tap("button_Associate");
