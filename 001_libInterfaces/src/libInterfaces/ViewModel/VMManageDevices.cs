@@ -171,17 +171,17 @@ namespace libInterfaces.ViewModel
         /// Running means at least one of the Bluetooth or network input managers runs;
         /// IsInputNotRunning is its exact negation.
         /// </summary>
-        public bool IsInputRunning => ((DevicesManager)_env.InputManager).IsRunning || _env.InputNetManager.IsRunning; // Indica si el gestor de dispositivos de entrada está funcionando en algún subcampo.
+        public bool IsInputRunning => _env.InputManager.IsRunning || _env.InputNetManager.IsRunning; // Indica si el gestor de dispositivos de entrada está funcionando en algún subcampo.
 
-        public bool IsInputNotRunning => !((DevicesManager)_env.InputManager).IsRunning && !_env.InputNetManager.IsRunning; // Indica si el gestor de dispositivos de entrada no está funcionando en ningún subcampo.
+        public bool IsInputNotRunning => !_env.InputManager.IsRunning && !_env.InputNetManager.IsRunning; // Indica si el gestor de dispositivos de entrada no está funcionando en ningún subcampo.
 
         /// <summary>
         /// Counts are the sum of both transports. An address known to both managers would be
         /// counted twice.
         /// </summary>
-        public int NumConnectedInputDevices => ((DevicesManager)_env.InputManager).NumConnectedDevices + _env.InputNetManager.NumConnectedDevices; // Indica el número de dispositivos de entrada conectados en cada subcampo.
+        public int NumConnectedInputDevices => _env.InputManager.NumConnectedDevices + _env.InputNetManager.NumConnectedDevices; // Indica el número de dispositivos de entrada conectados en cada subcampo.
 
-        public int NumMonitoredInputDevices => ((DevicesManager)_env.InputManager).NumScoutedDevices + _env.InputNetManager.NumScoutedDevices; // Indica el número de dispositivos de entrada monitorizados en cada subcampo.
+        public int NumMonitoredInputDevices => _env.InputManager.NumScoutedDevices + _env.InputNetManager.NumScoutedDevices; // Indica el número de dispositivos de entrada monitorizados en cada subcampo.
 
         public bool IsNetworkScanning => _env.TripodController.RemoteConnected();
 
@@ -207,13 +207,13 @@ namespace libInterfaces.ViewModel
 
         #region Control dispositivos de salida
 
-        public bool IsOutputRunning => ((DevicesManager)_env.OutputManager).IsRunning || _env.OutputNetManager.IsRunning; // Indica si el gestor de dispositivos de salida está funcionando en algún subcampo.
+        public bool IsOutputRunning => _env.OutputManager.IsRunning || _env.OutputNetManager.IsRunning; // Indica si el gestor de dispositivos de salida está funcionando en algún subcampo.
 
-        public bool IsOutputNotRunning => !((DevicesManager)_env.OutputManager).IsRunning && !_env.OutputNetManager.IsRunning; // Indica si el gestor de dispositivos de salida no está funcionando en ningún subcampo.
+        public bool IsOutputNotRunning => !_env.OutputManager.IsRunning && !_env.OutputNetManager.IsRunning; // Indica si el gestor de dispositivos de salida no está funcionando en ningún subcampo.
 
-        public int NumConnectedOutputDevices => ((DevicesManager)_env.OutputManager).NumConnectedDevices + _env.OutputNetManager.NumConnectedDevices; // Indica el número de dispositivos de salida conectados en cada subcampo.
+        public int NumConnectedOutputDevices => _env.OutputManager.NumConnectedDevices + _env.OutputNetManager.NumConnectedDevices; // Indica el número de dispositivos de salida conectados en cada subcampo.
 
-        public int NumMonitoredOutputDevices => ((DevicesManager)_env.OutputManager).NumScoutedDevices + _env.OutputNetManager.NumScoutedDevices; // Indica el número de dispositivos de salida monitorizados en cada subcampo.
+        public int NumMonitoredOutputDevices => _env.OutputManager.NumScoutedDevices + _env.OutputNetManager.NumScoutedDevices; // Indica el número de dispositivos de salida monitorizados en cada subcampo.
 
         public bool IsBinding => _env.IsBinding;
 
@@ -236,9 +236,9 @@ namespace libInterfaces.ViewModel
             // tell them apart only by the source string in each event.
             _env.InputManager.IncomingData += On_InputManager_IncomingData;
 
-            ((DevicesManager)_env.InputManager).FoundDevice += On_InputManager_FoundDevice;
-            ((DevicesManager)_env.InputManager).LostDevice += On_InputManager_LostDevice;
-            ((DevicesManager)_env.InputManager).UpdatedAssociatedDevices += On_InputManager_UpdatedAssociatedDevices;
+            _env.InputManager.FoundDevice += On_InputManager_FoundDevice;
+            _env.InputManager.LostDevice += On_InputManager_LostDevice;
+            _env.InputManager.UpdatedAssociatedDevices += On_InputManager_UpdatedAssociatedDevices;
 
             // - Captura de etiquetas NETWORK
             _env.InputNetManager.IncomingTags += On_InputManager_IncomingTags;
@@ -254,9 +254,9 @@ namespace libInterfaces.ViewModel
             // - Captura de etiquetas COMPUTERVISION
             _env.ComputerVisionController.WidgetChanged += On_ComputerVision_WidgetChanged;
 
-            ((DevicesManager)_env.OutputManager).FoundDevice += On_OutputManager_FoundDevice;
-            ((DevicesManager)_env.OutputManager).LostDevice += On_OutputManager_LostDevice;
-            ((DevicesManager)_env.OutputManager).UpdatedAssociatedDevices += On_OutputManager_UpdatedAssociatedDevices;
+            _env.OutputManager.FoundDevice += On_OutputManager_FoundDevice;
+            _env.OutputManager.LostDevice += On_OutputManager_LostDevice;
+            _env.OutputManager.UpdatedAssociatedDevices += On_OutputManager_UpdatedAssociatedDevices;
 
             _env.OutputNetManager.FoundDevice += On_OutputManager_FoundDevice;
             _env.OutputNetManager.LostDevice += On_OutputManager_LostDevice;
@@ -478,12 +478,12 @@ namespace libInterfaces.ViewModel
 
         public bool IsInputDeviceConnected(string deviceAddress)
         {
-            return ((DevicesManager)_env.InputManager).IsDeviceConnected(deviceAddress) || _env.InputNetManager.IsDeviceConnected(deviceAddress);
+            return _env.InputManager.IsDeviceConnected(deviceAddress) || _env.InputNetManager.IsDeviceConnected(deviceAddress);
         }
 
         public bool IsOutputDeviceConnected(string deviceAddress)
         {
-            return ((DevicesManager)_env.OutputManager).IsDeviceConnected(deviceAddress) || _env.OutputNetManager.IsDeviceConnected(deviceAddress);
+            return _env.OutputManager.IsDeviceConnected(deviceAddress) || _env.OutputNetManager.IsDeviceConnected(deviceAddress);
         }
 
         // Añade un nuevo dispositivo a la base de datos.
@@ -533,10 +533,10 @@ namespace libInterfaces.ViewModel
                     List<string> deviceList = _env.Database.AssociatedInputDevices.Where(x => x.Type == DbDevice.DeviceType.Bluetooth).Select(x => x.Address).ToList(); // Unicamente maneja los dispositivos bluetooth.
 
                     // Actualiza el gestor de inputs con la nueva configuración.
-                    if (((DevicesManager)_env.InputManager).IsRunning)
-                        ((DevicesManager)_env.InputManager).Update(deviceList);
+                    if (_env.InputManager.IsRunning)
+                        _env.InputManager.Update(deviceList);
                     else
-                        ((DevicesManager)_env.InputManager).SwitchOn(deviceList);
+                        _env.InputManager.SwitchOn(deviceList);
                 }
                 else
                 {
@@ -565,10 +565,10 @@ namespace libInterfaces.ViewModel
                     List<string> deviceList = _env.Database.AssociatedOutputDevices.Where(x => x.Type == DbDevice.DeviceType.Bluetooth).Select(x => x.Address).ToList(); // Unicamente maneja los dispositivos bluetooth.
 
                     // Actualiza el gestor de outputs con la nueva configuración.
-                    if (((DevicesManager)_env.OutputManager).IsRunning)
-                        ((DevicesManager)_env.OutputManager).Update(deviceList);
+                    if (_env.OutputManager.IsRunning)
+                        _env.OutputManager.Update(deviceList);
                     else
-                        ((DevicesManager)_env.OutputManager).SwitchOn(deviceList);
+                        _env.OutputManager.SwitchOn(deviceList);
                 }
                 else
                 {
@@ -711,7 +711,7 @@ namespace libInterfaces.ViewModel
         {
             // Configuration needs its own Bluetooth link, so it is refused while the input manager
             // holds a connection to the device.
-            if (((DevicesManager)_env.InputManager).IsDeviceConnected(vmDevice.Address))
+            if (_env.InputManager.IsDeviceConnected(vmDevice.Address))
                 GenerateNewMessage(General.ConfigureDevice_Connected);
             else
             {
@@ -739,7 +739,7 @@ namespace libInterfaces.ViewModel
         {
             // Same precondition as SetDeviceTagReaderType: a device held by the input manager is
             // not touched.
-            if (((DevicesManager)_env.InputManager).IsDeviceConnected(vmDevice.Address))
+            if (_env.InputManager.IsDeviceConnected(vmDevice.Address))
                 GenerateNewMessage(General.ConfigureDevice_Connected);
             else
             {
@@ -800,7 +800,7 @@ namespace libInterfaces.ViewModel
                 else
                 {
                     // Lanza el gestor de dispositivos de entrada.
-                    ((DevicesManager)_env.InputManager).SwitchOn(associatedDevices.Where(x => x.Type == DbDevice.DeviceType.Bluetooth).Select(x => x.Address).ToList());
+                    _env.InputManager.SwitchOn(associatedDevices.Where(x => x.Type == DbDevice.DeviceType.Bluetooth).Select(x => x.Address).ToList());
                     _env.InputNetManager.SwitchOn(associatedDevices.Where(x => x.Type == DbDevice.DeviceType.Net).Select(x => x.Address).ToList());
 
                     NotifyInputDevicesChanges();
@@ -816,7 +816,7 @@ namespace libInterfaces.ViewModel
             // Both managers are stopped together, even if only one of them was running.
             if (IsInputRunning)
             {
-                ((DevicesManager)_env.InputManager).SwitchOff();
+                _env.InputManager.SwitchOff();
 
                 _env.InputNetManager.SwitchOff();
 
@@ -842,7 +842,7 @@ namespace libInterfaces.ViewModel
                 else
                 {
                     // Lanza el gestor de dispositivos de salida.
-                    ((DevicesManager)_env.OutputManager).SwitchOn(associatedDevices.Where(x => x.Type == DbDevice.DeviceType.Bluetooth).Select(x => x.Address).ToList());
+                    _env.OutputManager.SwitchOn(associatedDevices.Where(x => x.Type == DbDevice.DeviceType.Bluetooth).Select(x => x.Address).ToList());
                     _env.OutputNetManager.SwitchOn(associatedDevices.Where(x => x.Type == DbDevice.DeviceType.Net).Select(x => x.Address).ToList());
 
                     NotifyOutputDevicesChanges();
@@ -857,7 +857,7 @@ namespace libInterfaces.ViewModel
         {
             if (IsOutputRunning)
             {
-                ((DevicesManager)_env.OutputManager).SwitchOff();
+                _env.OutputManager.SwitchOff();
 
                 _env.OutputNetManager.SwitchOff();
 
