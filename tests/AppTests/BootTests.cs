@@ -8,7 +8,7 @@ namespace AppTests
 
         /// <summary>The service starts the input on boot only when the setting says so; FNFCFilter forwards a tag with the app in the background.</summary>
         [Fact]
-        public void A11_TheServiceStartsInputOnBootAsSetAndFNFCFilterForwardsATag()
+        public void TheServiceStartsInputOnBootAsSetAndFNFCFilterForwardsATag()
         {
             string storage = Phones.NewStorage();
             using (var phone = new HostPhone(storage))

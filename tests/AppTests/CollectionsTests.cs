@@ -20,7 +20,7 @@ namespace AppTests
 
         /// <summary>Categories and cards of the own collection (premium), and a received collection, on the phone of this process.</summary>
         [Fact]
-        public void A3_OwnCollectionCategoriesAndCardsAreAddedEditedCopiedAndDeletedAndAReceivedOneIsDeleted()
+        public void OwnCollectionCategoriesAndCardsAreAddedEditedCopiedAndDeletedAndAReceivedOneIsDeleted()
         {
             string storage = Phones.InProcess();
             VMDatabase db = ((WPCApp)Device.App).MainVM.DatabaseVM;
@@ -163,7 +163,7 @@ namespace AppTests
 
         /// <summary>Tags bound to the NFC tag read while binding, rebound by long press and from the tag's view (to another source too), kept, unbound.</summary>
         [Fact]
-        public void A3_TagsAreBoundToTheTagReadWhileBindingReboundKeptAndUnbound()
+        public void TagsAreBoundToTheTagReadWhileBindingReboundKeptAndUnbound()
         {
             string storage = Phones.NewStorage();
             using (var phone = new HostPhone(storage))

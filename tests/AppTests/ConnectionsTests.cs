@@ -11,7 +11,7 @@ namespace AppTests
 
         /// <summary>A host phone with a wand stand-in and a bonded friend: add, remove, switch, status colours, found/lost, a wand tag plays its card, the switches kept after a restart.</summary>
         [Fact]
-        public void A6_BondedDevicesAreAddedSwitchedAndRememberedAndAWandTagPlaysItsCard()
+        public void BondedDevicesAreAddedSwitchedAndRememberedAndAWandTagPlaysItsCard()
         {
             string storage = Phones.NewStorage();
             var wand = new ReaderStandIn(Phones.FreePort(), false);
@@ -97,7 +97,7 @@ namespace AppTests
 
         /// <summary>A wand added while the input side is on is started as if it had been there at switch-on.</summary>
         [Fact]
-        public void A6_AWandAddedWhileTheInputIsOnIsConnected()
+        public void AWandAddedWhileTheInputIsOnIsConnected()
         {
             string storage = Phones.NewStorage();
             var wand1 = new ReaderStandIn(Phones.FreePort(), false);

@@ -6,7 +6,7 @@ namespace AppTests
     {
         /// <summary>Played cards in the history by event type, bookmark and date range; bookmarks new and edited; counters reset.</summary>
         [Fact]
-        public void A5_HistoryFiltersPlayedCardsAndBookmarksAreKept()
+        public void HistoryFiltersPlayedCardsAndBookmarksAreKept()
         {
             using (var phone = new HostPhone(Phones.NewStorage()))
             {

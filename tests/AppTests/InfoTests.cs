@@ -6,7 +6,7 @@ namespace AppTests
     {
         /// <summary>Credits with the manifest's version, the science page, and the premium screen of the unpaid store.</summary>
         [Fact]
-        public void A9_CreditsScienceInfoAndThePremiumScreenUnpaid()
+        public void CreditsScienceInfoAndThePremiumScreenUnpaid()
         {
             using (var phone = new HostPhone(Phones.NewStorage()))
             {

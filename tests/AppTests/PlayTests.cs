@@ -11,7 +11,7 @@ namespace AppTests
     {
         /// <summary>Start, category, card: a basic card plays; a tag plays its bound card, an unbound one the unknown card; others need premium.</summary>
         [Fact]
-        public void A2_ChoosingACardOrReadingATagPlaysItsCard()
+        public void ChoosingACardOrReadingATagPlaysItsCard()
         {
             using (var phone = new HostPhone(Phones.NewStorage()))
             {
@@ -83,7 +83,7 @@ namespace AppTests
 
         /// <summary>A card list left in the back stack shows, under its name, the category chosen later, and a tap plays the tapped card.</summary>
         [Fact]
-        public void A2_ACardListBroughtBackShowsAndPlaysTheCategoryChosenLater()
+        public void ACardListBroughtBackShowsAndPlaysTheCategoryChosenLater()
         {
             using (var phone = new HostPhone(Phones.NewStorage()))
             {
@@ -105,7 +105,7 @@ namespace AppTests
 
         /// <summary>A card's media plays at its rate: rate 2 from the first show on plays at the 1st, 3rd and 5th show.</summary>
         [Fact]
-        public void A2_ACardsMediaPlaysAtItsRate()
+        public void ACardsMediaPlaysAtItsRate()
         {
             string storage = Phones.InProcess();
             var database = ((WPCApp)Device.App).MainVM.DatabaseVM;

@@ -9,7 +9,7 @@ namespace AppTests
     {
         /// <summary>After a language change the messages are spoken in the new language.</summary>
         [Fact]
-        public void A8_AfterALanguageChangeMessagesAreSpokenInTheNewLanguage()
+        public void AfterALanguageChangeMessagesAreSpokenInTheNewLanguage()
         {
             using (var phone = new HostPhone(Phones.NewStorage()))
             {
@@ -23,7 +23,7 @@ namespace AppTests
 
         /// <summary>Settings take effect and last after a restart; Uncategorized and the unknown card edited; a backup restored as after a start.</summary>
         [Fact]
-        public void A8_SettingsLastAndABackedUpDatabaseIsRestored()
+        public void SettingsLastAndABackedUpDatabaseIsRestored()
         {
             // An emptied number field leaves the slideshow time as it was (on this process's phone).
             Phones.InProcess();

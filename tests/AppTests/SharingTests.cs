@@ -14,17 +14,17 @@ namespace AppTests
     {
         /// <summary>Phone A (this process) sends its collection over Bluetooth to phone B (a host), which denies from the main screen, then accepts from the collections screen.</summary>
         [Fact]
-        public void A7_ACollectionSentOverBluetoothIsDeniedNamingTheReceiverThenAcceptedWithItsFiles()
+        public void ACollectionSentOverBluetoothIsDeniedNamingTheReceiverThenAcceptedWithItsFiles()
         {
             string storage = Phones.InProcess();
             var app = (WPCApp)Device.App;
             string bStorage = Phones.NewStorage();
             int portA = Phones.FreePort(), portB = Phones.FreePort();
             string bluetooth = Path.Combine(storage, "bluetooth.txt");
-            File.WriteAllText(bluetooth, "AA:07:00:00:00:0A " + portA + " PhoneA7\nBB:07:00:00:00:0B " + portB + " PhoneB7\n");
-            File.WriteAllText(Path.Combine(bStorage, "bluetooth.txt"), "BB:07:00:00:00:0B " + portB + " PhoneB7\nAA:07:00:00:00:0A " + portA + " PhoneA7\n");
+            File.WriteAllText(bluetooth, "AA:07:00:00:00:0A " + portA + " PhoneA\nBB:07:00:00:00:0B " + portB + " PhoneB\n");
+            File.WriteAllText(Path.Combine(bStorage, "bluetooth.txt"), "BB:07:00:00:00:0B " + portB + " PhoneB\nAA:07:00:00:00:0A " + portA + " PhoneA\n");
             byte[] picture = Enumerable.Range(0, 30000).Select(x => (byte)(x * 7)).ToArray();
-            var kiwi = AddPictureCard("A7 Kiwi", "a7-kiwi.jpg", picture);
+            var kiwi = AddPictureCard("Kiwi", "kiwi.jpg", picture);
             try
             {
                 using (var b = new HostPhone(bStorage))
@@ -32,14 +32,14 @@ namespace AppTests
                     Device.Menu("menu_main_connections");
                     Device.Swipe("pager", 1);
                     Device.Menu("AddMnu");
-                    ChooseItem("PhoneB7");
+                    ChooseItem("PhoneB");
                     SwitchOn();
                     b.Do("menu menu_main_connections");
                     b.Do("menu AddMnu");
                     b.Do("choose 0");
                     b.Do("menu SwitchConnectionsMnu");
-                    Until(b, "PhoneA7 | Mobile Phone | blue | Connected");
-                    Until("PhoneB7 | Mobile Phone | blue | Connected");
+                    Until(b, "PhoneA | Mobile Phone | blue | Connected");
+                    Until("PhoneB | Mobile Phone | blue | Connected");
                     Phones.ToMain();
 
                     Device.Menu("menu_main_collections");
@@ -54,23 +54,23 @@ namespace AppTests
                     Device.Back();
 
                     Assert.Contains("activity FMain", b.Do("back"));
-                    Request(b, "PhoneB7", "PhoneA7");
+                    Request(b, "PhoneB", "PhoneA");
                     b.Do("button negative");
                     string denied = Line(Until("Transfer failed"), "Layout_FinalMessage");
                     Device.Tap("Layout_Close");
-                    Assert.Equal("Layout_FinalMessage TextView \"Transfer failed: PhoneB7 denied the sharing\"", denied);
+                    Assert.Equal("Layout_FinalMessage TextView \"Transfer failed: PhoneB denied the sharing\"", denied);
 
-                    Request(b, "PhoneB7", "PhoneA7");
-                    AcceptAndOpen(b, "PhoneA7", "A7 Kiwi");
-                    string received = Path.Combine(bStorage, "SylaNia", "Received", "PhoneA7");
-                    Assert.Equal(picture, File.ReadAllBytes(Path.Combine(received, "a7-kiwi.jpg")));
+                    Request(b, "PhoneB", "PhoneA");
+                    AcceptAndOpen(b, "PhoneA", "Kiwi");
+                    string received = Path.Combine(bStorage, "SylaNia", "Received", "PhoneA");
+                    Assert.Equal(picture, File.ReadAllBytes(Path.Combine(received, "kiwi.jpg")));
                 }
             }
             finally
             {
                 Phones.SetPaid(false);
                 var devices = app.MainVM.DevicesVM;
-                foreach (var device in devices.AssociatedOutputDevices.Where(x => x.Name == "PhoneB7").ToList())
+                foreach (var device in devices.AssociatedOutputDevices.Where(x => x.Name == "PhoneB").ToList())
                     devices.RemoveAssociatedDeviceFromOutput(device);
                 app.SwitchOutputManager(false);
                 app.MainVM.DatabaseVM.DelCard(kiwi);
@@ -81,7 +81,7 @@ namespace AppTests
 
         /// <summary>Phone A (this process) and phone B (a host) register, find each other as contacts, then a card and a collection go from A to B.</summary>
         [Fact]
-        public void A10_NetworkContactsRegisterFindEachOtherPlayACardAndShareACollection()
+        public void NetworkContactsRegisterFindEachOtherPlayACardAndShareACollection()
         {
             string storage = Phones.InProcess();
             var app = (WPCApp)Device.App;
@@ -89,7 +89,7 @@ namespace AppTests
             string oldContacts = File.Exists(contacts) ? File.ReadAllText(contacts) : null;
             bool registered = app.FireClient.IsUserAuthenticated;
             byte[] picture = Enumerable.Range(0, 20000).Select(x => (byte)(x * 3)).ToArray();
-            var fig = AddPictureCard("A10 Fig", "a10-fig.jpg", picture);
+            var fig = AddPictureCard("Fig", "fig.jpg", picture);
             try
             {
                 using (var b = new HostPhone(Phones.NewStorage(), Path.Combine(storage, "firebase")))
@@ -117,17 +117,17 @@ namespace AppTests
                         Device.Button("neutral");
                     }
                     string number = app.FireClient.UserPhoneNumber;
-                    File.AppendAllText(contacts, "Bea10|+393331010002\n");
-                    File.WriteAllText(Path.Combine(b.Storage, "contacts.txt"), "Al10|" + number + "\n");
+                    File.AppendAllText(contacts, "Bea|+393331010002\n");
+                    File.WriteAllText(Path.Combine(b.Storage, "contacts.txt"), "Al|" + number + "\n");
                     Device.Menu("CheckRegisteredUsersMnu");
-                    ChooseItem("Bea10");
+                    ChooseItem("Bea");
                     SwitchOn();
                     b.Do("menu CheckRegisteredUsersMnu");
-                    Until(b, "0 \"Al10\"");
+                    Until(b, "0 \"Al\"");
                     b.Do("choose 0");
                     b.Do("menu SwitchConnectionsMnu");
-                    Until(b, "Al10 | Another Dorvator | blue | Connected");
-                    Until("Bea10 | Another Dorvator | blue | Connected");
+                    Until(b, "Al | Another Dorvator | blue | Connected");
+                    Until("Bea | Another Dorvator | blue | Connected");
                     Phones.ToMain();
 
                     Device.Tap("main_start");
@@ -140,16 +140,16 @@ namespace AppTests
                     Phones.ToMain();
 
                     Phones.SetPaid(true);
-                    Request(b, "Bea10", "Al10");
-                    AcceptAndOpen(b, "Al10", "A10 Fig");
-                    Assert.Equal(picture, File.ReadAllBytes(Path.Combine(b.Storage, "SylaNia", "Received", "Al10", "a10-fig.jpg")));
+                    Request(b, "Bea", "Al");
+                    AcceptAndOpen(b, "Al", "Fig");
+                    Assert.Equal(picture, File.ReadAllBytes(Path.Combine(b.Storage, "SylaNia", "Received", "Al", "fig.jpg")));
                 }
             }
             finally
             {
                 Phones.SetPaid(false);
                 var devices = app.MainVM.DevicesVM;
-                foreach (var device in devices.AssociatedOutputDevices.Where(x => x.Name == "Bea10").ToList())
+                foreach (var device in devices.AssociatedOutputDevices.Where(x => x.Name == "Bea").ToList())
                 {
                     devices.RemoveAssociatedDeviceFromOutput(device);
                     app.FireClient.DelOutputContact(device.Address);

@@ -13,7 +13,7 @@ namespace AppTests
     {
         /// <summary>The app in this process, as the host starts it (one start per process).</summary>
         [Fact]
-        public void A1_FirstStartCreatesTheAppFolderInitializesAndShowsTheCurrentUser()
+        public void FirstStartCreatesTheAppFolderInitializesAndShowsTheCurrentUser()
         {
             string storage = Phones.InProcess();
 
@@ -38,7 +38,7 @@ namespace AppTests
 
         /// <summary>The README's start command, twice on the same folder.</summary>
         [Fact]
-        public void A1_ASecondStartReusesTheDatabaseAndFiles()
+        public void ASecondStartReusesTheDatabaseAndFiles()
         {
             string storage = Phones.NewStorage();
             string first = Phones.Host(storage, "menu menu_main_users", "menu menu_New", "type Name Anna", "tap Save", "back", "back");

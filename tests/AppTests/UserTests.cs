@@ -6,7 +6,7 @@ namespace AppTests
     {
         /// <summary>Users: new, view, edit, use, choose, rename the current one, delete it (lasting), never the last.</summary>
         [Fact]
-        public void A4_UsersAreAddedEditedUsedAndDeletedButNeverTheLast()
+        public void UsersAreAddedEditedUsedAndDeletedButNeverTheLast()
         {
             string storage = Phones.NewStorage();
             using (var phone = new HostPhone(storage))

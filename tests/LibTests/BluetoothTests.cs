@@ -69,7 +69,7 @@ namespace LibTests
         }
 
         [Fact]
-        public void L9_WandAndBoardAreIdentifiedReadRescoutedAndConfigured()
+        public void WandAndBoardAreIdentifiedReadRescoutedAndConfigured()
         {
             var wand = new ReaderStandIn(0, false);
             var board = new ReaderStandIn(0, true);
@@ -131,7 +131,7 @@ namespace LibTests
         }
 
         [Fact]
-        public void L10_TheListenerAcceptsAnAssociatedPhoneAnswersAsAWandAndForwardsTagsAndCards()
+        public void TheListenerAcceptsAnAssociatedPhoneAnswersAsAWandAndForwardsTagsAndCards()
         {
             int port = FreePort();
             var main = Phone.Start(Line(Phone.Address, port, "Phone") + Line(FriendAddress, FreePort(), "Friend"));
@@ -203,9 +203,9 @@ namespace LibTests
             }
         }
 
-        /// <summary>What the app test A7 does not see: a file goes in chunks, and a file the receiver has is not sent again.</summary>
+        /// <summary>What the app's Bluetooth sharing test does not see: a file goes in chunks, and a file the receiver has is not sent again.</summary>
         [Fact]
-        public void L11_FilesAreSentInChunksAndFilesTheReceiverHasAreSkipped()
+        public void FilesAreSentInChunksAndFilesTheReceiverHasAreSkipped()
         {
             int port = FreePort();
             var main = Phone.Start(Line(Phone.Address, port, "Phone") + Line(Phone.Address, port, "Phone"));
@@ -279,7 +279,7 @@ namespace LibTests
         }
 
         [Fact]
-        public void L12_DevicesAreAssociatedSwitchedOnAndOffWithStatusesAndMessages()
+        public void DevicesAreAssociatedSwitchedOnAndOffWithStatusesAndMessages()
         {
             var wand = new ReaderStandIn(0, false);
             wand.Start();

@@ -8,7 +8,7 @@ namespace LibTests
     public class CollectionTests
     {
         [Fact]
-        public void L7_TheOwnCollectionIsSerializedImportedAsReceivedAndDeleted()
+        public void TheOwnCollectionIsSerializedImportedAsReceivedAndDeleted()
         {
             var main = Phone.Start();
             var db = main.DatabaseVM;

@@ -10,7 +10,7 @@ namespace LibTests
     public class DatabaseTests
     {
         [Fact]
-        public void L1_OpensTheSeedDatabaseAppliesMigrationsAndStampsTheVersion()
+        public void OpensTheSeedDatabaseAppliesMigrationsAndStampsTheVersion()
         {
             var main = Phone.Start();
 
@@ -24,7 +24,7 @@ namespace LibTests
         }
 
         [Fact]
-        public void L2_UsersAreAddedWithTheirStarterCollectionEditedMadeCurrentAndDeleted()
+        public void UsersAreAddedWithTheirStarterCollectionEditedMadeCurrentAndDeleted()
         {
             var main = Phone.Start();
             var db = main.DatabaseVM;
@@ -89,7 +89,7 @@ namespace LibTests
         }
 
         [Fact]
-        public void L3_CategoriesAndCardsAreAddedCopiedAssociatedAndDeleted()
+        public void CategoriesAndCardsAreAddedCopiedAssociatedAndDeleted()
         {
             var main = Phone.Start();
             var db = main.DatabaseVM;
@@ -140,7 +140,7 @@ namespace LibTests
         }
 
         [Fact]
-        public void L4_TagsAreBoundReboundAndUnbound()
+        public void TagsAreBoundReboundAndUnbound()
         {
             var main = Phone.Start();
             var db = main.DatabaseVM;
@@ -180,7 +180,7 @@ namespace LibTests
         }
 
         [Fact]
-        public void L6_HistoryIsFilteredByEventAndRangeAndBookmarksAreEdited()
+        public void HistoryIsFilteredByEventAndRangeAndBookmarksAreEdited()
         {
             var main = Phone.Start();
             var db = main.DatabaseVM;
@@ -206,7 +206,7 @@ namespace LibTests
         }
 
         [Fact]
-        public void L8_SettingsArePersistedAndTheSlideshowTimeIsClamped()
+        public void SettingsArePersistedAndTheSlideshowTimeIsClamped()
         {
             var main = Phone.Start();
             main.Settings_Language = "it";

@@ -8,7 +8,7 @@ namespace LibTests
     public class PlayTests
     {
         [Fact]
-        public void L5_ATagOrATouchGivesItsCardAndWritesHistory()
+        public void ATagOrATouchGivesItsCardAndWritesHistory()
         {
             var main = Phone.Start();
             var db = main.DatabaseVM;
