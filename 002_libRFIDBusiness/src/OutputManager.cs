@@ -84,7 +84,7 @@ namespace libRFID.Business
         /// </summary>
         protected override void UpdateInternal(List<string> associatedDevices)
         {
-            List<string> scoutedDevices = new List<string>(associatedDevices);
+            List<string> devicesToScout = new List<string>(associatedDevices);
 
             // Check each scouted device correspondence with associatedDevices
             List<string> scouted;
@@ -93,7 +93,7 @@ namespace libRFID.Business
             foreach (string deviceAddress in scouted)
             {
                 if (associatedDevices.Contains(deviceAddress))
-                    scoutedDevices.Remove(deviceAddress);
+                    devicesToScout.Remove(deviceAddress);
                 // Close now
                 // Because it's no longer associated
                 else
@@ -108,7 +108,7 @@ namespace libRFID.Business
             foreach (WandEmulator wandEmulator in connected)
             {
                 if (associatedDevices.Contains(wandEmulator.DeviceAddress))
-                    scoutedDevices.Remove(wandEmulator.DeviceAddress);
+                    devicesToScout.Remove(wandEmulator.DeviceAddress);
                 // Close now
                 // Because it's no longer associated
                 else
@@ -122,7 +122,7 @@ namespace libRFID.Business
             }
 
             // Start scouting each devices left
-            foreach (string deviceAddress in scoutedDevices)
+            foreach (string deviceAddress in devicesToScout)
                 lock (_scoutedDevices)
                     _scoutedDevices.Add(deviceAddress);
         }
