@@ -126,9 +126,9 @@ namespace libWPC.Business
                         {
                             // Remove headers
                             int dataStart = CollectionSender.DBData.Length;
-                            int dataEnd = _buffer.Length - CollectionSender.DBData.Length -
+                            int dataLength = _buffer.Length - CollectionSender.DBData.Length -
                                 CollectionSender.EndDBData.Length;
-                            string data = _buffer.Substring(dataStart, dataEnd);
+                            string data = _buffer.Substring(dataStart, dataLength);
                             
                             // Clear buffer
                             _buffer = string.Empty;
@@ -147,9 +147,9 @@ namespace libWPC.Business
                         {
                             // Remove headers
                             int dataStart = CollectionSender.NumFilesData.Length;
-                            int dataEnd = _buffer.Length - CollectionSender.NumFilesData.Length -
+                            int dataLength = _buffer.Length - CollectionSender.NumFilesData.Length -
                                 CollectionSender.EndNumFilesData.Length;
-                            string data = _buffer.Substring(dataStart, dataEnd);
+                            string data = _buffer.Substring(dataStart, dataLength);
 
                             // Clear buffer
                             _buffer = string.Empty;
@@ -164,9 +164,9 @@ namespace libWPC.Business
                         {
                             // Remove headers
                             int dataStart = CollectionSender.FileData.Length;
-                            int dataEnd = _buffer.Length - CollectionSender.FileData.Length -
+                            int dataLength = _buffer.Length - CollectionSender.FileData.Length -
                                 CollectionSender.EndFileData.Length;
-                            string data = _buffer.Substring(dataStart, dataEnd);
+                            string data = _buffer.Substring(dataStart, dataLength);
 
                             // Clear buffer
                             _buffer = string.Empty;

@@ -142,9 +142,9 @@ namespace libWPC.Business
                 {
                     // Remove headers
                     int dataStart = CollectionReceiver.ExistingData.Length;
-                    int dataEnd = _buffer.Length - CollectionReceiver.ExistingData.Length - 
+                    int dataLength = _buffer.Length - CollectionReceiver.ExistingData.Length - 
                         CollectionReceiver.EndExistingData.Length;
-                    string fileNames = _buffer.Substring(dataStart, dataEnd);
+                    string fileNames = _buffer.Substring(dataStart, dataLength);
                     _existingFiles = fileNames.Split(new string[] { "\n" },
                         StringSplitOptions.RemoveEmptyEntries).ToList();
                     

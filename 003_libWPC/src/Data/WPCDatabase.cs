@@ -455,15 +455,15 @@ namespace libWPC.Data
             sb.Write("---");
 
             serializer = new XmlSerializer(typeof(List<string>));
-            var categorCards = new List<string>();
+            var categoriesCards = new List<string>();
             // Links are written only for exported categories, and every associated card is
             // included, whichever collection it comes from.
             foreach (var category in categories)
             {
                 foreach (var card in Cards.Where(x => IsCategoryAssociatedWithCard(category, x)))
-                    categorCards.Add(string.Format("{0}\n{1}", category.Name, card.Name));
+                    categoriesCards.Add(string.Format("{0}\n{1}", category.Name, card.Name));
             }
-            serializer.Serialize(sb, categorCards);
+            serializer.Serialize(sb, categoriesCards);
             sb.Write("---");
 
             serializer = new XmlSerializer(typeof(List<string>));
@@ -562,8 +562,8 @@ namespace libWPC.Data
             this._cards.Add(card);
             // Every new card starts in the user's Uncategorized category, so each card always sits
             // in at least one category.
-            var unkategorizedCategoryCard = new DbCategoryCard(this.CurrentUser.Uncategorized, card);
-            this._categoriesCards.Add(unkategorizedCategoryCard);
+            var uncategorizedCategoryCard = new DbCategoryCard(this.CurrentUser.Uncategorized, card);
+            this._categoriesCards.Add(uncategorizedCategoryCard);
 
             SaveChanges();
 

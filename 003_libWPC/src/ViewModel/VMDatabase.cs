@@ -233,14 +233,14 @@ namespace libWPC.ViewModel {
 			RaisePropertyChanged(nameof(Users));
 
 			// Own Collection:
-			var OwnCollection = new VMCollection(_database.GetOwnCollection(user));
-			OwnCollection.PropertyChanged += On_Collection_PropertyChanged;
-			_collections.Add(OwnCollection);
+			var ownCollection = new VMCollection(_database.GetOwnCollection(user));
+			ownCollection.PropertyChanged += On_Collection_PropertyChanged;
+			_collections.Add(ownCollection);
 			RefreshCollections();
 
 			// Also pulls the own collection's categories, cards and tags from the database into
 			// the view.
-			AddCollectionItems(OwnCollection);
+			AddCollectionItems(ownCollection);
 
 			return vmUser;
 		}
