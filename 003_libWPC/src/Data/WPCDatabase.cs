@@ -666,7 +666,7 @@ namespace libWPC.Data
         /// </summary>
         public DbTag BindTagToCard(string tagCode, DbTag.SourceType tagSource, DbCard card, bool update = false)
         {
-            var tag = OwnTags.FirstOrDefault(x => x.Code.Equals(tagCode) && (int)x.Source == (int)tagSource);
+            var tag = OwnTags.FirstOrDefault(x => x.Code.Equals(tagCode) && x.Source == tagSource);
             if (tag == null)
             {
                 tag = new DbTag(tagCode, OwnCollection, tagSource, card);
@@ -690,7 +690,7 @@ namespace libWPC.Data
             var source = IsDeviceInternal(deviceAddress) ? DbTag.SourceType.Internal : DbTag.SourceType.External;
 
             // Obtenemos la información del tag del dispositivo.
-            var tag = _tags.FirstOrDefault(x => x.Code.Equals(tagCode) && x.Collection.User.Equals(CurrentUser) && ((int)x.Source == 0 || (int)x.Source == (int)source));
+            var tag = _tags.FirstOrDefault(x => x.Code.Equals(tagCode) && x.Collection.User.Equals(CurrentUser) && (x.Source == DbTag.SourceType.All || x.Source == source));
 
             if (tag == null)
                 return CurrentUser.UnknownCard;
