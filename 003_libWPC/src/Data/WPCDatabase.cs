@@ -104,7 +104,7 @@ namespace libWPC.Data
         }
 
         /// <summary>
-        /// Stores with version 3 or lower get every device except id 1 marked as RFID. Id 1 is left
+        /// Stores with version 3 or lower get every device except id 1 marked as Bluetooth. Id 1 is left
         /// with the type it already has.
         /// </summary>
         private void Update()
