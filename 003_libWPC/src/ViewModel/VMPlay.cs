@@ -6,7 +6,6 @@ using libWPC.Model;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Environment = libWPC.Model.WPCEnv;
 
 namespace libWPC.ViewModel
 {
@@ -18,7 +17,7 @@ namespace libWPC.ViewModel
 		public const string CardData = "CARD\n";
 		public const string CollectionData = "COLLECTION\n";
 
-		private readonly Environment _env;
+		private readonly WPCEnv _env;
 
 		/// <summary>
 		/// A new list is built on every read: the own categories, followed by the current user's
@@ -86,7 +85,7 @@ namespace libWPC.ViewModel
 
 		public VMPlay() : base()
 		{
-			_env = Environment.Instance;
+			_env = WPCEnv.Instance;
 		}
 
 		public void ReceiveNewTags(string device, string[] tags)

@@ -6,8 +6,6 @@ using libWPCStrings;
 using System;
 using System.Linq;
 
-using Environment = libWPC.Model.WPCEnv;
-
 namespace libWPC.ViewModel
 {
 	public class VMRecord : VMBase
