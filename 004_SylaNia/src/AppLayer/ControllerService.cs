@@ -70,7 +70,7 @@ namespace SylaNia.AppLayer
             _tts = new TextToSpeech (this, this);
 
             // Create notification channel for Oreo.
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 26)
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 // Notification channels exist from API 26; without one, notifications on those
                 // versions are not shown.
@@ -298,7 +298,7 @@ namespace SylaNia.AppLayer
         private void Talk (string text)
         {
             // Speak message.
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 21)
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
             {
                 // The ICharSequence overload is used from API 21; older versions use the string
                 // overload.
