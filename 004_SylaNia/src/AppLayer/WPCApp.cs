@@ -187,7 +187,7 @@ namespace SylaNia.AppLayer
         private void On_ListSendDevices_Click(object sender, DialogClickEventArgs e)
         {
             var dev = _vmMain.DevicesVM.AssociatedConnectedOutputDevices.ElementAt(e.Which);
-            var callingActivity = (((Dialog)((AlertDialog)sender)).Context as ContextWrapper).BaseContext as Activity;
+            var callingActivity = (((AlertDialog)sender).Context as ContextWrapper).BaseContext as Activity;
 
             if (dev.IsBluetooth)
             {
