@@ -15,8 +15,8 @@ namespace SylaNia.AppLayer
             if (intent.Action != null && intent.Action == Intent.ActionBootCompleted)
             {
                 // Start service that monitors devices.
-                Intent intent0 = new Intent (context, typeof (ControllerService));
-                context.StartService (intent0);
+                Intent serviceIntent = new Intent (context, typeof (ControllerService));
+                context.StartService (serviceIntent);
             }
         }
     }

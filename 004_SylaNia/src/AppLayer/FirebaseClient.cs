@@ -180,7 +180,7 @@ namespace SylaNia.AppLayer
 				{
 					foreach (var friendStatus in _inputFriendsStatus)
 					{
-						this.NotifiyChangeStatusFriend(friendStatus.Key, false, true);
+						this.NotifyChangeStatusFriend(friendStatus.Key, false, true);
 					}
 				}
 			}
@@ -198,7 +198,7 @@ namespace SylaNia.AppLayer
 				{
 					foreach (var friendStatus in _outputFriendsStatus)
 					{
-						this.NotifiyChangeStatusFriend(friendStatus.Key, false, false);
+						this.NotifyChangeStatusFriend(friendStatus.Key, false, false);
 					}
 				}
 			}
@@ -477,7 +477,7 @@ namespace SylaNia.AppLayer
 		}
 
 		// Notifica a alteração no status do usuário, esse evento é utilizado para todo o App
-		public void NotifiyChangeStatusFriend(String number, Boolean isOnline, Boolean isInput)
+		public void NotifyChangeStatusFriend(String number, Boolean isOnline, Boolean isInput)
 		{
 			this.FriendStatusChanged?.Invoke(this, number, isOnline, isInput);
 		}
@@ -576,10 +576,10 @@ namespace SylaNia.AppLayer
 		{
 			var fileReference = _storage.Child(sender).Child(fileName);
 			var file = new Java.IO.File(path + "/" + fileName);
-			var uploadTask = fileReference.GetFile(file);
-			uploadTask.AddOnSuccessListener(this);
-			uploadTask.AddOnProgressListener(this);
-			uploadTask.AddOnFailureListener(new FailureListener(this, false));
+			var downloadTask = fileReference.GetFile(file);
+			downloadTask.AddOnSuccessListener(this);
+			downloadTask.AddOnProgressListener(this);
+			downloadTask.AddOnFailureListener(new FailureListener(this, false));
 		}
 
 		// Classe que espera o retorno do status dos contatos na lista de inscrição. Caso seja válido, notifica a mudança no status para o usuário
@@ -603,7 +603,7 @@ namespace SylaNia.AppLayer
 			{
 				if (snapshot.Exists())
 				{
-					_client.NotifiyChangeStatusFriend(_number, _isOnline, _isInput);
+					_client.NotifyChangeStatusFriend(_number, _isOnline, _isInput);
 				}
 			}
 

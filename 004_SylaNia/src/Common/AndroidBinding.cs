@@ -64,15 +64,15 @@ namespace Common
                 // handed to the UI thread, so the control never sees a half-filled list.
                 dynamic targetCollection = Activator.CreateInstance(_target.PropertyInfo.PropertyType);
                 dynamic sourceCollection = _source.PropertyBaseValue;
-                Type[] temp = sourceCollection.GetType().GetGenericArguments();
+                Type[] genericArguments = sourceCollection.GetType().GetGenericArguments();
 
                 // A non-generic source yields no type arguments and leaves the new collection
                 // empty.
-                if(temp.Count() > 0)
+                if(genericArguments.Count() > 0)
                 {
                     // When the element type has no property named by PropertySub, whole elements
                     // are copied instead of that property's value.
-                    PropertyInfo prop = temp[0].GetProperty(_source.PropertySub);
+                    PropertyInfo prop = genericArguments[0].GetProperty(_source.PropertySub);
 
                     if (prop != null)
                     {

@@ -219,8 +219,8 @@ namespace Common
                 MethodInfo eventHandlerInfo = this.GetType().GetMethod("On_Target_Event");
 
                 Delegate eventHandlerDelegate = Delegate.CreateDelegate(_target.TargetUpdatedEventInfo.EventHandlerType, this, eventHandlerInfo);
-                object[] eventAddMethodParams = { eventHandlerDelegate };
-                _target.TargetUpdatedEventInfo.RemoveMethod.Invoke(_target.Target, eventAddMethodParams);
+                object[] eventRemoveMethodParams = { eventHandlerDelegate };
+                _target.TargetUpdatedEventInfo.RemoveMethod.Invoke(_target.Target, eventRemoveMethodParams);
             }
         }
     }
