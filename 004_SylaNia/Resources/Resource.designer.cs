@@ -2,7 +2,6 @@
 // time: written by hand, since there is no Android build here. Each constant names one file under
 // Resources/ (layout/, menu/, drawable/, xml/), one string or string-array in values/, or one
 // "@+id/" of the layouts and menus. Values follow aapt's scheme: 0x7F, a type byte, an entry index.
-// Resource.Menu.MCommon keeps 0x7F05000B (2131034123), the value the code writes as a literal.
 // The Android stand-in finds this class through the assembly attribute below.
 
 [assembly: global::Android.Runtime.ResourceDesignerAttribute("SylaNia.Resource", IsApplication=true)]

@@ -23,7 +23,7 @@ namespace SylaNia.View
         public FConnections()
             : base()
         {
-            _menuId = 2131034123;
+            _menuId = Resource.Menu.MCommon;
         }
         #endregion
 

@@ -29,7 +29,7 @@ namespace SylaNia.View
         public FEditBookmark()
             : base()
         {
-            _menuId = 2131034123;
+            _menuId = Resource.Menu.MCommon;
         }
         #endregion
 

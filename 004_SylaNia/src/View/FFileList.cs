@@ -15,7 +15,7 @@ namespace SylaNia.View
         public FFileList()
             : base()
         {
-            _menuId = 2131034123;
+            _menuId = Resource.Menu.MCommon;
         }
 
         protected override void OnCreate(Bundle bundle)
