@@ -33,8 +33,8 @@ namespace SylaNia.View
 			_cardImage = FindViewById<ImageView>( Resource.Id.image_Card );
 			_cardMessage = FindViewById<TextView>( Resource.Id.text_Message );
 			
-			// -1 is MATCH_PARENT, stretching the dialog-themed window across the whole screen.
-			Window.SetLayout( -1, -1 );
+			// Stretches the dialog-themed window across the whole screen.
+			Window.SetLayout( ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent );
 			
 			DisplayCard( Intent );
 		}
