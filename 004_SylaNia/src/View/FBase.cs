@@ -138,11 +138,11 @@ namespace SylaNia.View
                 }
                 else if (view is CheckBox)
                 {
-                    (view as CheckBox).Clickable = !readOnly;
+                    view.Clickable = !readOnly;
                 }
                 else if (view is Spinner)
                 {
-                    (view as Spinner).Enabled = !readOnly;
+                    view.Enabled = !readOnly;
                 }
                 else if (view is ViewGroup)
                 {

@@ -216,7 +216,7 @@ namespace SylaNia.View
 
             //Sovrascrivi database "default"
             string backupDatabaseFile = Path.Combine(WPCApp.DBDirPath, _databaseFiles[e.Which]);
-            string defaultDatabaseFile = Path.Combine(WPCApp.DBFilePath);
+            string defaultDatabaseFile = WPCApp.DBFilePath;
             // Overwrite is true because the live database always exists at this point.
             File.Copy(backupDatabaseFile, defaultDatabaseFile, true);
 
