@@ -90,17 +90,17 @@ namespace SylaNia.View
 
         public void ShowActivity (Type type, Bundle bundle = null)
         {
-            Intent intentNotification = new Intent (ApplicationContext, type);
+            Intent intent = new Intent (ApplicationContext, type);
             // Brings an existing instance to the front instead of creating another one; such an
             // instance gets the bundle through OnNewIntent.
-            intentNotification.SetFlags (ActivityFlags.ReorderToFront);
+            intent.SetFlags (ActivityFlags.ReorderToFront);
 
             if (bundle != null)
             {
-                intentNotification.PutExtras (bundle);
+                intent.PutExtras (bundle);
             }
 
-            StartActivity (intentNotification);
+            StartActivity (intent);
         }
 
 

@@ -64,8 +64,8 @@ namespace SylaNia.View
 
 		public override void OnCreateContextMenu(IContextMenu menu, Android.Views.View view, IContextMenuContextMenuInfo menuInfo)
 		{
-			var contextMenu = (AdapterView.AdapterContextMenuInfo)menuInfo;
-			var card = _vmMain.PlayVM.SelectableCards.ElementAt(contextMenu.Position);
+			var info = (AdapterView.AdapterContextMenuInfo)menuInfo;
+			var card = _vmMain.PlayVM.SelectableCards.ElementAt(info.Position);
 			menu.SetHeaderTitle(card.Name);
 			string[] menuItems = Resources.GetStringArray(Resource.Array.card_list_context_menu);
 			for (int i = 0; i < menuItems.Length; i++)
@@ -76,7 +76,7 @@ namespace SylaNia.View
 
 		public override bool OnContextItemSelected(IMenuItem item)
 		{
-			var contextMenu = (AdapterView.AdapterContextMenuInfo)item.MenuInfo;
+			var info = (AdapterView.AdapterContextMenuInfo)item.MenuInfo;
 			// The only context action opens the single-card view, passing the list position as
 			// "CardId".
 			if (item.ItemId == 0)
@@ -84,7 +84,7 @@ namespace SylaNia.View
 				var bundle = new Bundle();
 				// Position indexes SelectableCards, so the id stays valid only while that list is
 				// unchanged.
-				bundle.PutInt("CardId", contextMenu.Position);
+				bundle.PutInt("CardId", info.Position);
 				ShowActivity(typeof(FChooseCard), bundle);
 			}
 			return true;

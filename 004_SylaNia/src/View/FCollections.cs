@@ -100,8 +100,8 @@ namespace SylaNia.View
 		public override void OnCreateContextMenu(IContextMenu menu, Android.Views.View view, IContextMenuContextMenuInfo menuInfo)
 		{
 			// The cast yields null for the edit button, so Position is only read on the list path.
-			var contextMenu = (AdapterView.AdapterContextMenuInfo)menuInfo;
-			var collection = view == _editMyCollection ? _vmMain.DatabaseVM.OwnCollection : _vmMain.DatabaseVM.ReceivedCollections.ElementAt(contextMenu.Position);
+			var info = (AdapterView.AdapterContextMenuInfo)menuInfo;
+			var collection = view == _editMyCollection ? _vmMain.DatabaseVM.OwnCollection : _vmMain.DatabaseVM.ReceivedCollections.ElementAt(info.Position);
 			menu.SetHeaderTitle(collection.Name);
 			string[] menuItems = Resources.GetStringArray(Resource.Array.collection_context_menu);
 			for (int i = 0; i < menuItems.Length; i++)
@@ -117,7 +117,7 @@ namespace SylaNia.View
 
 		public override bool OnContextItemSelected(IMenuItem item)
 		{
-			var contextMenu = (AdapterView.AdapterContextMenuInfo)item.MenuInfo;
+			var info = (AdapterView.AdapterContextMenuInfo)item.MenuInfo;
 			switch (item.ItemId)
 			{
 				// Item ids are the indexes into collection_context_menu set in
@@ -141,7 +141,7 @@ namespace SylaNia.View
 
 				case 1: // DELETE
 					// Position indexes ReceivedCollections, the same list bound to the adapter.
-					_vmMain.DatabaseVM.DelReceivedCollectionAt(contextMenu.Position);
+					_vmMain.DatabaseVM.DelReceivedCollectionAt(info.Position);
 					break;
 			}
 			return true;

@@ -94,8 +94,8 @@ namespace SylaNia.View
             // minute.
             _tempDate = e.Date;
             DateTime time = DateTime.Parse(_date.Text);
-            TimePickerDialog dpd = new TimePickerDialog(this, On_Time_Set, time.Hour, time.Minute, true);
-            dpd.Show();
+            TimePickerDialog tpd = new TimePickerDialog(this, On_Time_Set, time.Hour, time.Minute, true);
+            tpd.Show();
         }
 
         private void On_Time_Set(object sender, TimePickerDialog.TimeSetEventArgs e)

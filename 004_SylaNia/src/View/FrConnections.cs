@@ -111,10 +111,10 @@ namespace SylaNia.View
             // Not cancelable so the user cannot dismiss it while a background switch or contact
             // search is still running.
             _progress.SetCancelable(false);
-            string vmInputProperty = (_isInput) ? "IsInputRunning" : "IsOutputRunning";
+            string vmRunningProperty = (_isInput) ? "IsInputRunning" : "IsOutputRunning";
             // Keeps IsRunning, and with it the menu icon, in step with the view model flag for
             // this side.
-            _bindings.Add(new AndroidBinding(Activity, _vmMain.DevicesVM, vmInputProperty, string.Empty, this, "IsRunning"));
+            _bindings.Add(new AndroidBinding(Activity, _vmMain.DevicesVM, vmRunningProperty, string.Empty, this, "IsRunning"));
             string vmPropertyList = (_isInput) ? "AssociatedInputDevices" : "AssociatedOutputDevices";
             // The device list follows the associated devices collection of this side only.
             _bindings.Add(new AndroidBinding(Activity, _vmMain.DevicesVM, vmPropertyList, string.Empty, _devices, "Adapter"));
